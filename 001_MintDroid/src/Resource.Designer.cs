@@ -1,0 +1,11 @@
+namespace Mint.Droid
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.2.8.165")]
+    public partial class Resource
+    {
+        static Resource()
+        {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}

@@ -1,0 +1,308 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Net.Http;
+using Newtonsoft.Json;
+using System.Net.Http.Headers;
+using Newtonsoft.Json.Serialization;
+using Plugin.FirebasePushNotification;
+
+namespace Mint.Services
+{
+    /// <summary>
+    /// Wraps calls to the JSON web API; each call builds its own HttpClient and hands the parsed
+    /// body to a callback instead of returning it.
+    /// </summary>
+    public class ServiceCaller : IServiceCaller
+    {
+        /// <summary>
+        /// This field is never assigned in the code shown, so SetHeadersValue would fail on a null
+        /// client.
+        /// </summary>
+        private readonly HttpClient client;
+        /// <summary>
+        /// Timeout in seconds applied to each request, here three minutes.
+        /// </summary>
+        private const int SERVICE_TIME_OUT = 180;
+
+        private bool _isNotConnected = false;
+        public bool IsNotConnected
+        {
+
+            get
+            {
+                return _isNotConnected;
+            }
+            set
+            {
+                _isNotConnected = value;
+
+            }
+        }
+        TimeSpan offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
+        JsonSerializer _serializer = new JsonSerializer();
+
+        public ServiceCaller()
+        {
+
+        }
+
+        /// <summary>
+        /// Posts the request as JSON, leaving out null properties, and invokes the callback only
+        /// for 200, 201, 400 and 500; for any other status, or when an exception is swallowed, the
+        /// callback never runs and callers waiting on it receive nothing.
+        /// </summary>
+        public async Task CallHostService<TRequest, TResponse>(TRequest request, string methodName, Action<TResponse> callback)
+        {
+            TResponse jsonResponse = default(TResponse); ;
+            // The body is sent with media type text/json and indented formatting.
+            var httpContent = new StringContent(JsonConvert.SerializeObject(request, Formatting.Indented,
+                        new JsonSerializerSettings
+                        {
+                            NullValueHandling = NullValueHandling.Ignore,
+                        }), Encoding.UTF8, "text/json");
+
+            HttpClientHandler handler = new HttpClientHandler() { AutomaticDecompression = System.Net.DecompressionMethods.GZip };
+            HttpClient client = new HttpClient(handler);
+            try
+            {
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
+                // The bearer header is added only when a user is signed in, so calls before
+                // sign-in go out without Authorization.
+                if (App.CurrentUser != null)
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
+                }
+               
+            }
+            catch (Exception ex)
+            {
+            }
+
+            client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
+            // This await sits outside the try, so a network failure or timeout throws to the
+            // caller rather than being swallowed.
+            var resultResource = await client.PostAsync("https://mint-mobile-api-live.example/api/" + methodName, httpContent);
+            try
+            {
+
+                var resultcode = resultResource.StatusCode;
+                switch (resultcode)
+                {
+                    case System.Net.HttpStatusCode.OK:
+                        {
+                            // Result blocks on the body read; the Task is not awaited.
+                            var responseResult = resultResource.Content.ReadAsStringAsync();
+                            jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+                            callback.Invoke(jsonResponse);
+                            break;
+                        }
+
+                    case System.Net.HttpStatusCode.Created:
+                        {
+                            var responseResult = resultResource.Content.ReadAsStringAsync();
+                            jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+                            callback.Invoke(jsonResponse);
+                        }
+                        break;
+
+                    case System.Net.HttpStatusCode.BadRequest:
+                        {
+                            var responseResult = resultResource.Content.ReadAsStringAsync();
+                            // Because || binds looser than &&, the body is parsed whenever the
+                            // method name lacks "token", even if the body is empty; with "token"
+                            // in the name, the callback receives the default value.
+                            if (!string.IsNullOrEmpty(responseResult.Result) && !methodName.Contains("invitation") || !methodName.Contains("token")) { jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result); }
+
+
+                            callback.Invoke(jsonResponse);
+                        }
+                        break;
+
+                    case System.Net.HttpStatusCode.InternalServerError:
+                        {
+                            var responseResult = resultResource.Content.ReadAsStringAsync();
+                            jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+                            // Shows the HTTP reason phrase to the user without awaiting the alert,
+                            // then still passes the parsed body on.
+                            App.Current.MainPage.DisplayAlert("Alert", resultResource.ReasonPhrase, "Ok");
+
+                            callback.Invoke(jsonResponse);
+                        }
+                        break;
+
+
+
+                    // 401 and 408 end the call silently with no callback.
+                    case System.Net.HttpStatusCode.Unauthorized:
+
+                        break;
+
+                    case System.Net.HttpStatusCode.RequestTimeout:
+
+                        break;
+                }
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        /// <summary>
+        /// Uploads are not supported by this implementation and always throw.
+        /// </summary>
+        public Task CallUploadHostService<TRequest, TResponse>(TRequest request, string methodName, byte[] paramFileBytes, string filePath, string imageUploadingURL, Action<TResponse> callback)
+        {
+            throw new NotSupportedException();
+        }
+        private void SetHeadersValue()
+        {
+            client.DefaultRequestHeaders.Add("Accept", "application/json");
+            client.DefaultRequestHeaders.Add("Accept-Language", "en-US, en; q=0.5");
+        }
+
+        /// <summary>
+        /// Sends a GET and calls back only on 200 with a body that parses; errors from the request
+        /// or parsing are swallowed and the callback is skipped.
+        /// </summary>
+        public async Task CallHostGetService<TResponse>(string methodName, Action<TResponse> callback)
+        {
+            try
+            {
+                TResponse jsonResponse = default(TResponse); ;
+
+                // This client has no gzip decompression, unlike the POST and PUT paths.
+                HttpClient client = new HttpClient();
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
+                client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
+                if (App.CurrentUser != null)
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
+                }
+
+                var resultResource = await client.GetAsync("https://mint-mobile-api-live.example/api/" + methodName);
+                var resultcode = resultResource.StatusCode;
+                switch (resultcode)
+                {
+                    case System.Net.HttpStatusCode.OK:
+                        {
+                            var responseResult = resultResource.Content.ReadAsStringAsync();
+                            try
+                            {
+                                jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+
+                                callback.Invoke(jsonResponse);
+
+
+                            }
+                            catch (Exception ex)
+                            {
+
+
+                            }
+                        }
+                        break;
+
+                    case System.Net.HttpStatusCode.BadRequest:
+
+                        break;
+
+                    case System.Net.HttpStatusCode.Unauthorized:
+
+                        break;
+
+                    case System.Net.HttpStatusCode.RequestTimeout:
+
+                        break;
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Sends a PUT; unlike POST, nulls are serialised and any unlisted status calls back with
+        /// the default value. The isputMethod flag is not read, and no try surrounds this method,
+        /// so failures reach the caller.
+        /// </summary>
+        public async Task CallHostPutService<TRequest, TResponse>(TRequest request, string methodName, bool isputMethod, Action<TResponse> callback)
+        {
+
+            TResponse jsonResponse = default(TResponse); ;
+            var httpContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "text/json");
+
+            HttpClientHandler handler = new HttpClientHandler() { AutomaticDecompression = System.Net.DecompressionMethods.GZip };
+            HttpClient client = new HttpClient(handler);
+            client.DefaultRequestHeaders.Add("Accept", "application/json");
+            if (App.CurrentUser != null)
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
+
+            }
+            client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
+            var resultResource = await client.PutAsync("https://mint-mobile-api-live.example/api/" + methodName, httpContent);
+            var resultcode = resultResource.StatusCode;
+            switch (resultcode)
+            {
+                case System.Net.HttpStatusCode.OK:
+                    {
+                        var responseResult = resultResource.Content.ReadAsStringAsync();
+                        jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+
+                        callback.Invoke(jsonResponse);
+
+                    }
+                    break;
+
+                case System.Net.HttpStatusCode.Created:
+                    {
+                        var responseResult = resultResource.Content.ReadAsStringAsync();
+                        jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+                        callback.Invoke(jsonResponse);
+                    }
+                    break;
+
+                case System.Net.HttpStatusCode.BadRequest:
+                    {
+                        var responseResult = resultResource.Content.ReadAsStringAsync();
+                        // The error body is parsed into the response type, so it must fit
+                        // TResponse or deserialisation throws.
+                        jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result);
+
+                        callback.Invoke(jsonResponse);
+                    }
+                    break;
+
+                case System.Net.HttpStatusCode.Unauthorized:
+
+                    break;
+
+                case System.Net.HttpStatusCode.RequestTimeout:
+
+                    break;
+
+                // Any status not listed above reaches the callback with default(TResponse), which
+                // is null for reference types.
+                default:
+
+                    callback.Invoke(jsonResponse);
+
+
+                    break;
+
+            }
+
+
+
+        }
+
+
+
+    }
+}

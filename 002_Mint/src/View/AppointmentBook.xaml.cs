@@ -1,0 +1,125 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Mint.Common.Controls;
+using Mint.Common.Helper;
+using Mint.Common.HostServices;
+using Mint.Model;
+using Mint.ViewModel;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.AppleSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace Mint.View
+{
+    public partial class AppointmentBookPage : ContentPage
+    {
+        bool firstHourScroll, firstMinuteScroll, firstYearScroll, IspreviousSelectRestrict;
+        CalendarPageViewModel calendarPageViewModel;
+        public ICommand SelectedDateCommand { get; set; }
+
+
+
+
+        public AppointmentBookPage()
+        {
+            try
+            {
+                InitializeComponent();
+            }
+            catch (Exception ex)
+            {
+                Application.Current.MainPage.DisplayAlert("alert",ex.Message, "Ok");
+            }
+        }
+        private async void TapGestureRecognizer_Tapped_ForCancelDate(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+            });
+        }
+        private void TapGestureRecognizer_Tapped_ForSelectDate(object sender, EventArgs e)
+        {
+            try
+            {
+                // The sender is cast to Button even though this is wired as a tap handler. Any
+                // other sender type throws into the empty catch.
+                var button = (Button)sender;
+                CalendarPageViewModel mimeType = (CalendarPageViewModel)button.BindingContext;
+
+                // The hour is 0 when none is picked.
+                int hr = mimeType.HourSelected != null && !string.IsNullOrEmpty(mimeType.HourSelected.TimeString) ? Convert.ToInt32(mimeType.HourSelected.TimeString) : 0;
+
+                if (App.IsTwelveTimeFormat)
+                {
+                    // In twelve-hour mode, PM adds 12 except at 12 itself. For example, 3 PM gives
+                    // 15, and 12 PM stays 12. 12 AM stays 12, not 0.
+                    if (mimeType.AMPMSelecte.TimeString == "PM" && hr < 12)
+                    {
+                        hr = 12 + hr;
+                    }
+
+                }
+
+
+                var time = new TimeSpan(hr, mimeType.MinuteSelecte != null && !string.IsNullOrEmpty(mimeType.MinuteSelecte.TimeString) ? Convert.ToInt32(mimeType.MinuteSelecte.TimeString) : 0, 0);
+                var selectedDate = Convert.ToDateTime(mimeType.SelectedDate).Date;
+
+                // The page closes through the cancel handler, so both paths end the same way.
+                TapGestureRecognizer_Tapped_ForCancelDate(sender, null);
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+
+
+        private void TimerClick(object sender, EventArgs e)
+        {
+            openTimerPage();
+        }
+        private async Task openTimerPage()
+        {
+        }
+        private void hourList_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+            // The first-scroll flags make this lookup run only on the first item shown.
+            if (calendarPageViewModel != null && !firstHourScroll)
+            {
+                var timerCLass = calendarPageViewModel.HourList.Find(x => x.SelectedTime == true);
+                firstHourScroll = true;
+            }
+
+        }
+        private void minuteList_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+            if (calendarPageViewModel != null && !firstMinuteScroll)
+            {
+                var timerCLass = calendarPageViewModel.MinuteList.Find(x => x.SelectedTime == true);
+                firstMinuteScroll = true;
+            }
+
+        }
+
+        private void lstYear_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+        }
+
+        private void lstYear_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsVisible")
+            {
+
+                if (calendarPageViewModel != null)
+                {
+                    // This runs once the year list becomes visible.
+                    var timerCLass = calendarPageViewModel.dummyYearList.Find(x => x.SelectedTime == true);
+                    firstYearScroll = true;
+                }
+            }
+        }
+
+    }
+}

@@ -1,0 +1,18 @@
+using Mint.ViewModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Mint.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MobileCodePage : ContentPage
+    {
+        /// <summary>
+        /// Loads the XAML layout; the page has no code-behind logic of its own.
+        /// </summary>
+        public MobileCodePage()
+        {
+            InitializeComponent();
+        }
+    }
+}
