@@ -4,7 +4,6 @@ namespace Mint.Droid {
 	
 	
 	/// <summary>Resource designer class</summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.2.8.165")]
 	public partial class Resource {
 		
 		/// <summary>Fields containing style resource IDs</summary>

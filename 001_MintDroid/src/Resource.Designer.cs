@@ -1,6 +1,5 @@
 namespace Mint.Droid
 {
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.2.8.165")]
     public partial class Resource
     {
         static Resource()

@@ -6,7 +6,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using Newtonsoft.Json.Serialization;
-using Plugin.FirebasePushNotification;
 
 namespace Mint.Services
 {
@@ -25,6 +24,10 @@ namespace Mint.Services
         /// Timeout in seconds applied to each request, here three minutes.
         /// </summary>
         private const int SERVICE_TIME_OUT = 180;
+        /// <summary>
+        /// The web API's base address; the platform head may point it elsewhere.
+        /// </summary>
+        public static string BaseAddress { get; set; } = "https://mint-mobile-api-live.example/api/";
 
         private bool _isNotConnected = false;
         public bool IsNotConnected
@@ -83,7 +86,7 @@ namespace Mint.Services
             client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
             // This await sits outside the try, so a network failure or timeout throws to the
             // caller rather than being swallowed.
-            var resultResource = await client.PostAsync("https://mint-mobile-api-live.example/api/" + methodName, httpContent);
+            var resultResource = await client.PostAsync(BaseAddress + methodName, httpContent);
             try
             {
 
@@ -182,7 +185,7 @@ namespace Mint.Services
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
                 }
 
-                var resultResource = await client.GetAsync("https://mint-mobile-api-live.example/api/" + methodName);
+                var resultResource = await client.GetAsync(BaseAddress + methodName);
                 var resultcode = resultResource.StatusCode;
                 switch (resultcode)
                 {
@@ -246,7 +249,7 @@ namespace Mint.Services
 
             }
             client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
-            var resultResource = await client.PutAsync("https://mint-mobile-api-live.example/api/" + methodName, httpContent);
+            var resultResource = await client.PutAsync(BaseAddress + methodName, httpContent);
             var resultcode = resultResource.StatusCode;
             switch (resultcode)
             {

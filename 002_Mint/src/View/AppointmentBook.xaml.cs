@@ -1,13 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Mint.Common.Controls;
-using Mint.Common.Helper;
-using Mint.Common.HostServices;
 using Mint.Model;
 using Mint.ViewModel;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AppleSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace Mint.View

@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Rate = Mint.Common.Controls.Rate;
 
 namespace Mint.View
 {

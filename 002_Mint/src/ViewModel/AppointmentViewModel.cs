@@ -1,5 +1,4 @@
 using System;
-using Plugin.FirebasePushNotification;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -361,39 +360,39 @@ namespace Mint.ViewModel
             }
         }
 
-        private ObservableCollection<Product> _perfumeList;
+        private ObservableCollection<ProductClass> _perfumeList;
 
-        public ObservableCollection<Product> PerfumeList
+        public ObservableCollection<ProductClass> PerfumeList
         {
             get
             {
-                return _perfumeList ?? (_perfumeList = new ObservableCollection<Product>());
+                return _perfumeList ?? (_perfumeList = new ObservableCollection<ProductClass>());
             }
             set
             {
                 SetProperty(ref _perfumeList, value);
             }
         }
-        private ObservableCollection<Product> _trimRestoreList;
+        private ObservableCollection<ProductClass> _trimRestoreList;
 
-        public ObservableCollection<Product> TrimRestoreList
+        public ObservableCollection<ProductClass> TrimRestoreList
         {
             get
             {
-                return _trimRestoreList ?? (_trimRestoreList = new ObservableCollection<Product>());
+                return _trimRestoreList ?? (_trimRestoreList = new ObservableCollection<ProductClass>());
             }
             set
             {
                 SetProperty(ref _trimRestoreList, value);
             }
         }
-        private ObservableCollection<Product> _flowerist;
+        private ObservableCollection<ProductClass> _flowerist;
 
-        public ObservableCollection<Product> Flowerist
+        public ObservableCollection<ProductClass> Flowerist
         {
             get
             {
-                return _flowerist ?? (_flowerist = new ObservableCollection<Product>());
+                return _flowerist ?? (_flowerist = new ObservableCollection<ProductClass>());
             }
             set
             {
@@ -664,6 +663,19 @@ namespace Mint.ViewModel
             }
         }
 
+        private string _phoneNumber;
+
+        public string PhoneNumber
+        {
+            get
+            {
+                return _phoneNumber;
+            }
+            set
+            {
+                SetProperty(ref _phoneNumber, value);
+            }
+        }
         private bool _isPhoneNumber;
 
         public bool IsPhoneNumberRequired

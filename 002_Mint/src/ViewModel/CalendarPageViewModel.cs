@@ -7,9 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Mint.Common;
-using Mint.iServices;
 using Mint.Model;
-using Mint.Resources;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 

@@ -1,13 +1,11 @@
 using Mint.Common;
 using Mint.Model;
 using Mint.View;
-using Plugin.FirebasePushNotification.Abstractions;
 using System;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static Mint.Common.HostServices.ServiceCaller;
 
 namespace Mint.ViewModel
 {

@@ -1,5 +1,4 @@
 using Mint.Model;
-using Vapolia.WheelPickerCore;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
 

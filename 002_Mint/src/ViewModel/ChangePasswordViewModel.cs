@@ -3,7 +3,6 @@ using Mint.Model;
 using Mint.View;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static Mint.Common.HostServices.ServiceCaller;
 
 namespace Mint.ViewModel
 {

@@ -1,5 +1,5 @@
 using Mint.Common;
-using Mint.Common.HostServices;
+using static Mint.Common.HostServices;
 using Mint.Model;
 using Mint.View;
 using System;
@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Mint.Common.HostServices.ServiceCaller;
 
 namespace Mint.ViewModel
 {

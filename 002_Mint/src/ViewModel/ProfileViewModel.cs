@@ -9,7 +9,8 @@ namespace Mint.ViewModel
 {
     public class ProfileViewModel : BaseViewModel
     {
-        PackageClass _activePackge;
+        ProductClass _activePackge;
+        string _userName;
         string _password;
         string _currentPassword;
         string _confirmPassword;
@@ -46,12 +47,21 @@ namespace Mint.ViewModel
             PhoneNumber = App.CurrentUser.Phone;
         }
 
-        public PackageClass ActivePackge
+        public ProductClass ActivePackge
         {
             get { return _activePackge; }
             set
             {
                 SetProperty(ref _activePackge, value);
+            }
+        }
+
+        public string UserName
+        {
+            get { return _userName; }
+            set
+            {
+                SetProperty(ref _userName, value);
             }
         }
 
