@@ -1386,8 +1386,7 @@ namespace Mint.ViewModel
                                }
                                else if (SelectedTimeSlot != null)
                                {
-                                   // This path skips BookPreviewCommand, so FinalDateTimeDispaly
-                                   // and TotalAmount are not recomputed here.
+                                   BookPreviewCommand.Execute(null);
                                    Progress = "100%";
                                    BoxViewFirstColor = "#3c4442";
                                    BoxViewSeconndColor = "#3c4442";
@@ -1696,6 +1695,7 @@ namespace Mint.ViewModel
                                     if (this.CarList?.Count == 1)
                                     {
                                         this.SelectedCar = CarList[0];
+                                        this.SelectedCar.IsSelected = true;
                                         this.IsVisibaleCar = this.CarList?.Count() == 1 ? true : false;
                                     }
                                     else
