@@ -162,7 +162,7 @@ namespace MintApi
                 p.Id, p.Name, p.Description, p.ProductType, p.Amount, DiscountAmount = 0m, DiscountPercentage = 0.0,
                 TotalAmount = p.Amount, IsActive = true,
                 ProductFeatures = p.Features.Select((f, i) => new { Id = p.Id * 100 + i + 1, ProductId = p.Id, FeatureName = f, IsActive = true })
-            })).ToList();
+            }, serializer)).ToList();
             // One slot per centre, truck and time, so a centre with two trucks has each time twice.
             var slotId = 1;
             foreach (var centre in seed.Centres)
@@ -177,11 +177,28 @@ namespace MintApi
         }
 
         #region Replies
+        /// <summary>Whole amounts go out as integers, which the app's int amounts need.</summary>
+        class WholeAmounts : JsonConverter<decimal>
+        {
+            public override void WriteJson(JsonWriter writer, decimal value, JsonSerializer serializer)
+            {
+                if (value == decimal.Truncate(value))
+                    writer.WriteValue((long)value);
+                else
+                    writer.WriteValue(value);
+            }
+
+            public override decimal ReadJson(JsonReader reader, Type objectType, decimal existingValue, bool hasExistingValue, JsonSerializer serializer) =>
+                Convert.ToDecimal(reader.Value);
+        }
+
+        static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new WholeAmounts() } });
+
         static IResult Reply(int status, string message, object data = null, object extra = null)
         {
             var body = JObject.FromObject(new { success = status == 200, message, errorCode = status == 200 ? 0 : status, errors = (object)null, responseCode = status });
             if (data != null)
-                body["data"] = JToken.FromObject(data);
+                body["data"] = JToken.FromObject(data, serializer);
             if (extra != null)
                 body.Merge(JObject.FromObject(extra));
             return Results.Text(body.ToString(Formatting.None), "application/json", Encoding.UTF8, status);

@@ -90,45 +90,54 @@ namespace Mint.Phone
             var lines = new List<string>();
             if (element is VisualElement visual && !visual.IsVisible)
                 return lines;
-            var disabled = element is VisualElement v && !v.IsEnabled ? " (disabled)" : "";
+            var disabled = numbered && element is VisualElement v && !v.IsEnabled ? " (disabled)" : "";
+            var leaf = Leaf(element);
             if (element is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
             {
-                var inner = string.Join(" ", Children(view).SelectMany(child => Render(child, false)));
-                lines.Add($"{Number(view, inner, numbered)}> {inner}{disabled}");
-                return lines;
+                var inner = leaf ?? string.Join(" ", Children(view).SelectMany(child => Render(child, false)));
+                lines.Add($"{Number(view, inner, numbered)}tap: {inner}{(element is VisualElement t && !t.IsEnabled ? " (disabled)" : "")}");
             }
+            else if (element is Label)
+            {
+                if (leaf != null)
+                    lines.Add(leaf);
+            }
+            else if (leaf != null)
+                lines.Add($"{Number(element, element is Entry entry ? entry.Placeholder : (element as Button)?.Text ?? "", numbered)}{leaf}{disabled}");
+            else
+            {
+                var parts = Children(element).Select(child => Render(child, numbered)).Where(part => part.Count > 0).ToList();
+                if (element is StackLayout stack && stack.Orientation == StackOrientation.Horizontal)
+                {
+                    // A row shows on one line; a row of columns shows a line per column.
+                    if (parts.All(part => part.Count == 1))
+                        lines.Add(string.Join("  ", parts.Select(part => part[0])));
+                    else
+                        lines.AddRange(parts.Select(part => string.Join("  ", part)));
+                }
+                else
+                    lines.AddRange(parts.SelectMany(part => part));
+            }
+            return lines;
+        }
+
+        static string Leaf(Element element)
+        {
             switch (element)
             {
                 case Label label:
-                    if (!string.IsNullOrWhiteSpace(label.Text))
-                        lines.Add(label.Text);
-                    return lines;
+                    return string.IsNullOrWhiteSpace(label.Text) ? null : label.Text;
                 case Entry entry:
                     var text = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text;
-                    lines.Add($"{Number(entry, entry.Placeholder, numbered)}{entry.Placeholder}: {text}_{disabled}");
-                    return lines;
+                    return $"{entry.Placeholder}: {text}_";
                 case Button button:
-                    lines.Add($"{Number(button, button.Text, numbered)}({button.Text}){disabled}");
-                    return lines;
+                    return $"({button.Text})";
                 case CheckBox checkBox:
-                    lines.Add($"{Number(checkBox, "", numbered)}[{(checkBox.IsChecked ? "x" : " ")}]{disabled}");
-                    return lines;
+                    return $"[{(checkBox.IsChecked ? "x" : " ")}]";
                 case Switch toggle:
-                    lines.Add($"{Number(toggle, "", numbered)}<{(toggle.IsToggled ? "on" : "off")}>{disabled}");
-                    return lines;
+                    return $"<{(toggle.IsToggled ? "on" : "off")}>";
             }
-            var parts = Children(element).Select(child => Render(child, numbered)).Where(part => part.Count > 0).ToList();
-            if (element is StackLayout stack && stack.Orientation == StackOrientation.Horizontal)
-            {
-                // A row shows on one line; a row of columns shows a line per column.
-                if (parts.All(part => part.Count == 1))
-                    lines.Add(string.Join("  ", parts.Select(part => part[0])));
-                else
-                    lines.AddRange(parts.Select(part => string.Join("  ", part)));
-            }
-            else
-                lines.AddRange(parts.SelectMany(part => part));
-            return lines;
+            return null;
         }
 
         static IEnumerable<Element> Children(Element element) => ((IElementController)element).LogicalChildren;
@@ -171,11 +180,17 @@ namespace Mint.Phone
             Settle();
         }
 
-        /// <summary>Taps the n-th button or tappable view on the current page whose text holds the label.</summary>
+        /// <summary>
+        /// Taps the n-th button or tappable view on the current page whose text is the label, or
+        /// else holds it.
+        /// </summary>
         public void Press(string label, int nth = 0)
         {
             Show();
-            Act(targets.Where(t => !(t.Element is Entry) && t.Label != null && t.Label.Contains(label)).ElementAt(nth).Element, null);
+            var found = targets.Where(t => !(t.Element is Entry) && t.Label == label).ToList();
+            if (found.Count == 0)
+                found = targets.Where(t => !(t.Element is Entry) && t.Label != null && t.Label.Contains(label)).ToList();
+            Act(found[nth].Element, null);
             Settle();
         }
 

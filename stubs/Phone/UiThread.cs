@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace Mint.Phone
@@ -18,6 +19,9 @@ namespace Mint.Phone
         public UiThread()
         {
             HttpWatch.Start();
+            // Timers and HTTP continuations run on pool threads; waiting callers must not starve them.
+            ThreadPool.GetMinThreads(out var workers, out var ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(ports, 32));
             thread = new Thread(Loop) { IsBackground = true, Name = "UI" };
             thread.Start();
         }
@@ -93,7 +97,7 @@ namespace Mint.Phone
             while (watch.ElapsedMilliseconds < timeoutMilliseconds)
             {
                 Thread.Sleep(25);
-                if (queue.Count == 0 && busy == 0 && HttpWatch.Open == 0 &&
+                if (queue.Count == 0 && busy == 0 && HttpWatch.Open == 0 && ThreadPool.PendingWorkItemCount == 0 &&
                     Environment.TickCount64 - Interlocked.Read(ref lastWork) >= quietMilliseconds &&
                     Environment.TickCount64 - HttpWatch.LastClosed >= quietMilliseconds)
                     return true;
@@ -102,43 +106,32 @@ namespace Mint.Phone
         }
     }
 
-    /// <summary>Counts the HTTP requests that are open, through the runtime's HTTP diagnostics.</summary>
-    static class HttpWatch
+    /// <summary>Counts the HTTP requests that are open, through the runtime's HTTP events.</summary>
+    class HttpWatch : EventListener
     {
         static int open;
         static long lastClosed;
-        static bool started;
+        static HttpWatch watch;
         public static int Open => Volatile.Read(ref open);
         public static long LastClosed => Interlocked.Read(ref lastClosed);
 
-        public static void Start()
+        public static void Start() => watch ??= new HttpWatch();
+
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (started)
-                return;
-            started = true;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                    {
-                        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                            Interlocked.Increment(ref open);
-                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                        {
-                            Interlocked.Exchange(ref lastClosed, Environment.TickCount64);
-                            Interlocked.Decrement(ref open);
-                        }
-                    }), (name, a, b) => true);
-            }));
+            if (source.Name == "System.Net.Http")
+                EnableEvents(source, EventLevel.Informational);
         }
 
-        class Observer<T> : IObserver<T>
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) => this.next = next;
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
-            public void OnNext(T value) => next(value);
+            if (e.EventName == "RequestStart")
+                Interlocked.Increment(ref open);
+            else if (e.EventName == "RequestStop")
+            {
+                Interlocked.Exchange(ref lastClosed, Environment.TickCount64);
+                Interlocked.Decrement(ref open);
+            }
         }
     }
 }
