@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using Mint.Model;
 using Mint.View;
 using Mint.ViewModel;
@@ -61,14 +58,9 @@ namespace Mint.Tests
             Phone.Press(day.Day.ToString());
         }
 
-        /// <summary>Books a slot on the server as another booking would, with the user's token.</summary>
-        protected void BookOnServer(int slotId, DateTime day)
-        {
-            using var client = new HttpClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
-            var body = JsonConvert.SerializeObject(new { ServiceLocationTimeSlotId = slotId, AppointmentDate = day, AppointmentProducts = new object[0] });
-            Assert.True(client.PostAsync(ApiUrl + "Appointment", new StringContent(body, Encoding.UTF8, "text/json")).Result.IsSuccessStatusCode);
-        }
+        /// <summary>Books a slot on the server as another booking would.</summary>
+        protected void BookOnServer(int slotId, DateTime day) =>
+            PostAsUser("Appointment", new { ServiceLocationTimeSlotId = slotId, AppointmentDate = day, AppointmentProducts = new object[0] });
     }
 
     public class BookingTests : BookingSteps

@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Mint.Phone;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -76,6 +80,16 @@ namespace Mint.Tests
             Phone.Type("Email", email);
             Phone.Type("Password", password);
             Phone.Press("Login");
+        }
+
+        /// <summary>Posts to MintApi with the signed-in user's token, as another of their phones would.</summary>
+        protected JObject PostAsUser(string path, object request)
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CurrentUser.Token);
+            var response = client.PostAsync(ApiUrl + path, new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "text/json")).Result;
+            Assert.True(response.IsSuccessStatusCode);
+            return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
         public void Dispose()
