@@ -13,12 +13,7 @@ namespace Mint.Tests
         public void RegisterVerifiesTheMailedCodeAndResendsIt()
         {
             StartPhone();
-            Phone.Press("Register");
-            Phone.Type("First name", "Ann");
-            Phone.Type("Last name", "Lee");
-            Phone.Type("Email", "ann@example.com");
-            Phone.Type("Password", "secret1");
-            Phone.Press("Register");
+            SignUp("ann@example.com");
             Assert.IsType<MobileCodePage>(Phone.CurrentPage);
 
             Phone.Press("Resend code");
@@ -34,12 +29,7 @@ namespace Mint.Tests
         public void LogInOpensTheDashboardSendsTheUnverifiedToTheCodePageAndSavedCredentialsLogInAtStart()
         {
             StartPhone();
-            Phone.Press("Register");
-            Phone.Type("First name", "Ann");
-            Phone.Type("Last name", "Lee");
-            Phone.Type("Email", "ann@example.com");
-            Phone.Type("Password", "secret1");
-            Phone.Press("Register");
+            SignUp("ann@example.com");
             Phone.Press("Back to login");
 
             LogIn("ann@example.com");

@@ -151,6 +151,8 @@ namespace Mint.Tests
                 Environment.SetEnvironmentVariable("MINT_GPS", null);
             }
             Assert.Equal(("Round Rock", "TX", "78664"), (Booking.City, Booking.State, Booking.ZipCode));
+            // The server turns the debug panel on for Android, where it shows the placemark.
+            Assert.Contains(" Locality: Round Rock", Screen);
             Phone.Press("Next");
             Assert.True(Booking.IsServicesDatePicker);
 

@@ -63,7 +63,7 @@ namespace Mint.Tests
             get { lock (printed) return printed.ToString(); }
         }
 
-        protected void Register(string email, string password = "secret1")
+        protected void SignUp(string email, string password = "secret1")
         {
             Phone.Press("Register");
             Phone.Type("First name", "Ann");
@@ -71,6 +71,11 @@ namespace Mint.Tests
             Phone.Type("Email", email);
             Phone.Type("Password", password);
             Phone.Press("Register");
+        }
+
+        protected void Register(string email, string password = "secret1")
+        {
+            SignUp(email, password);
             Phone.Type("Code", MailedCode(email));
             Phone.Press("Verify");
         }
