@@ -13,7 +13,7 @@ namespace Mint.ViewModel
         private bool _isBusy;
         public bool IsBusy { get { return _isBusy; } set { SetProperty(ref _isBusy, value); } }
 
-        public IServiceCaller ServiceCaller { get; set; } = new Services.ServiceCaller();
+        public IServiceCaller ServiceCaller { get; } = new Services.ServiceCaller();
 
         public bool ValidateEmail(string email)
         {
