@@ -53,9 +53,11 @@ namespace Mint.Tests
         /// <summary>Taps a day of the calendar, moving to its month first.</summary>
         protected void PickDay(DateTime day)
         {
-            while (Booking.CalendarViewModel.CurrentDate.Month != day.Month)
-                Phone.Press(">");
-            Phone.Press(day.Day.ToString());
+            var shown = Booking.CalendarViewModel.CurrentDate;
+            for (var months = (day.Year - shown.Year) * 12 + day.Month - shown.Month; months != 0; months -= Math.Sign(months))
+                Phone.Press(months > 0 ? ">" : "<");
+            var cell = CalendarPageViewModel._staticCalendarList.Single(d => d.Date == day.Date);
+            Phone.Press($"{day.Day}{(cell.CurrentDate ? " *" : "")}{(cell.HolidayDate ? " x" : "")}");
         }
 
         /// <summary>Books a slot on the server as another booking would.</summary>
@@ -202,8 +204,6 @@ namespace Mint.Tests
             Assert.Empty(Booking.TimeslotList);
 
             var yesterday = DateTime.Today.AddDays(-1);
-            while (calendar.CurrentDate.Month != yesterday.Month)
-                Phone.Press("<");
             Phone.Ui.Invoke(() => calendar.CurrentDateCommand.Execute(days.Single(d => d.Date == yesterday)));
             Assert.Equal(saturday, Booking.SelectedDate);
 
@@ -225,8 +225,6 @@ namespace Mint.Tests
             BookOnServer(2, day);
             BookOnServer(3, day);
             BookOnServer(7, day);
-            Phone.Press(">");
-            Phone.Press("<");
             PickDay(day);
 
             var slots = Booking.TimeslotList.ToDictionary(s => s.TimeSlot);
