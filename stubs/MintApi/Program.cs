@@ -473,7 +473,7 @@ namespace MintApi
                 {
                     User user = null;
                     if (signedIn && (user = SignedIn(context)) == null)
-                        return Results.StatusCode(401);
+                        return Reply(401, "Please log in");
                     return handle(request, user);
                 }
             });
@@ -483,7 +483,7 @@ namespace MintApi
             app.MapGet("/api/" + path, (HttpContext context) =>
             {
                 lock (this)
-                    return SignedIn(context) == null ? Results.StatusCode(401) : handle();
+                    return SignedIn(context) == null ? Reply(401, "Please log in") : handle();
             });
 
         User SignedIn(HttpContext context)
