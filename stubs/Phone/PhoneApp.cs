@@ -90,12 +90,12 @@ namespace Mint.Phone
             var lines = new List<string>();
             if (element is VisualElement visual && !visual.IsVisible)
                 return lines;
-            var disabled = numbered && element is VisualElement v && !v.IsEnabled ? " (disabled)" : "";
+            var disabled = element is VisualElement v && !v.IsEnabled ? " (disabled)" : "";
             var leaf = Leaf(element);
             if (element is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
             {
                 var inner = leaf ?? string.Join(" ", Children(view).SelectMany(child => Render(child, false)));
-                lines.Add($"{Number(view, inner, numbered)}tap: {inner}{(element is VisualElement t && !t.IsEnabled ? " (disabled)" : "")}");
+                lines.Add($"{Number(view, inner, numbered)}tap: {inner}{disabled}");
             }
             else if (element is Label)
             {
@@ -103,7 +103,7 @@ namespace Mint.Phone
                     lines.Add(leaf);
             }
             else if (leaf != null)
-                lines.Add($"{Number(element, element is Entry entry ? entry.Placeholder : (element as Button)?.Text ?? "", numbered)}{leaf}{disabled}");
+                lines.Add($"{Number(element, element is Entry entry ? entry.Placeholder : (element as Button)?.Text ?? "", numbered)}{leaf}{(numbered ? disabled : "")}");
             else
             {
                 var parts = Children(element).Select(child => Render(child, numbered)).Where(part => part.Count > 0).ToList();

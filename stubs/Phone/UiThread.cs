@@ -28,9 +28,6 @@ namespace Mint.Phone
 
         public bool IsCurrent => Thread.CurrentThread == thread;
 
-        /// <summary>The last exception the app let through on the UI thread, as a phone would crash on.</summary>
-        public Exception Crash { get; private set; }
-
         void Loop()
         {
             SetSynchronizationContext(this);
@@ -43,7 +40,7 @@ namespace Mint.Phone
                 }
                 catch (Exception ex)
                 {
-                    Crash = ex;
+                    // An exception the app lets through, which would crash it on a phone.
                     Console.Error.WriteLine($"[crash] {ex}");
                 }
                 Interlocked.Exchange(ref lastWork, Environment.TickCount64);
