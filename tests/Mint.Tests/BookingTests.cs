@@ -103,6 +103,7 @@ namespace Mint.Tests
             Phone.Press("Perfume");
             Phone.Press("Preview");
             Assert.Contains(day.ToString("dd,MMM,yyyy") + " 11:00 AM", Screen);
+            Assert.Contains("Toyota  Corolla  ABC123", Screen);
             Phone.Press("Book");
             Phone.Press("I will remove");
             Phone.Press("I will make sure");
@@ -118,7 +119,7 @@ namespace Mint.Tests
         }
 
         [Fact]
-        public void AVehicleRegisteredAlreadyIsRefused()
+        public void AVehicleRegisteredAlreadyIsRefusedAndANewOneJoinsTheList()
         {
             OpenDateStep();
             Phone.Input("back");
@@ -129,6 +130,13 @@ namespace Mint.Tests
             Phone.Press("Add vehicle");
             Assert.Equal("alert: car already registered with abc123 number.", Phone.Alerts.Last());
             Assert.True(Booking.IsAddVehicalePanel);
+
+            Phone.Type("Make", "Ford");
+            Phone.Type("Registration number", "FD2020");
+            Phone.Press("Add vehicle");
+            Phone.Press("Back");
+            Phone.Press("Back");
+            Assert.Contains("Your vehicle\nFord  FD2020\n[2] tap: [ ] Toyota Corolla ABC123\n[3] tap: [ ] Ford FD2020", Screen);
         }
 
         [Fact]

@@ -1663,7 +1663,7 @@ namespace Mint.ViewModel
         private void LoadCarList(CarClass carClass = null)
         {
             // The load is skipped entirely while another request is running. This includes the
-            // reload after adding a car if IsBusy were still set.
+            // reload after adding a car, so the add clears IsBusy before calling it.
             if (IsBusy)
                 return;
             try
@@ -1837,6 +1837,7 @@ namespace Mint.ViewModel
 
 
                                 Application.Current.MainPage.DisplayAlert("success", response.message, "Ok");
+                                IsBusy = false;
                                 LoadCarList(SelectedCar);
                             }
                             else
