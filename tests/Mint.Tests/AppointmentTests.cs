@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Mint.Model;
 using Mint.View;
@@ -94,18 +93,12 @@ namespace Mint.Tests
 
             Phone.Press("Next");
             Phone.Press("Next");
-            var day = NextOpenDay().AddDays(1);
-            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday || day == new DateTime(2026, 12, 24) || day == new DateTime(2026, 12, 31))
-                day = day.AddDays(1);
+            var day = NextOpenDay(NextOpenDay());
             PickDay(day);
             Phone.Press("03:00 PM");
             Phone.Press("Next");
             Phone.Press("Preview");
-            Phone.Press("Book");
-            Phone.Press("I will remove");
-            Phone.Press("I will make sure");
-            Phone.Press("The vehicle I have scheduled");
-            Phone.Press("Accept and book");
+            BookFromPreview();
 
             var edited = Appointments.AppointmentList.Single();
             Assert.Equal((ids[0], day.AddHours(15), 99), (edited.Id, edited.AppointmentDate, edited.TotalAmount));

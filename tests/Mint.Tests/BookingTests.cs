@@ -18,10 +18,10 @@ namespace Mint.Tests
         {
         }
 
-        /// <summary>The first weekday after today that the server does not close.</summary>
-        protected static DateTime NextOpenDay()
+        /// <summary>The first weekday after the given day, today unless given, that the server does not close.</summary>
+        protected static DateTime NextOpenDay(DateTime? after = null)
         {
-            var day = DateTime.Today.AddDays(1);
+            var day = (after ?? DateTime.Today).AddDays(1);
             while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday || day == new DateTime(2026, 12, 24) || day == new DateTime(2026, 12, 31))
                 day = day.AddDays(1);
             return day;
@@ -58,6 +58,16 @@ namespace Mint.Tests
                 Phone.Press(months > 0 ? ">" : "<");
             var cell = CalendarPageViewModel._staticCalendarList.Single(d => d.Date == day.Date);
             Phone.Press($"{day.Day}{(cell.CurrentDate ? " *" : "")}{(cell.HolidayDate ? " x" : "")}");
+        }
+
+        /// <summary>Books from the preview, ticking the three conditions.</summary>
+        protected void BookFromPreview()
+        {
+            Phone.Press("Book");
+            Phone.Press("I will remove");
+            Phone.Press("I will make sure");
+            Phone.Press("The vehicle I have scheduled");
+            Phone.Press("Accept and book");
         }
 
         /// <summary>Books a slot on the server as another booking would.</summary>
@@ -104,11 +114,7 @@ namespace Mint.Tests
             Phone.Press("Preview");
             Assert.Contains(day.ToString("dd,MMM,yyyy") + " 11:00 AM", Screen);
             Assert.Contains("Toyota  Corolla  ABC123", Screen);
-            Phone.Press("Book");
-            Phone.Press("I will remove");
-            Phone.Press("I will make sure");
-            Phone.Press("The vehicle I have scheduled");
-            Phone.Press("Accept and book");
+            BookFromPreview();
 
             Assert.IsType<ViewAppointmentPage>(Phone.CurrentPage);
             var booked = ViewModel<ViewAppointmentViewModel>().AppointmentList.Single();
@@ -300,11 +306,7 @@ namespace Mint.Tests
             Phone.Press("03:00 PM");
             Phone.Press("Next");
             Assert.Contains("Total $89", Screen);
-            Phone.Press("Book");
-            Phone.Press("I will remove");
-            Phone.Press("I will make sure");
-            Phone.Press("The vehicle I have scheduled");
-            Phone.Press("Accept and book");
+            BookFromPreview();
 
             var booked = ViewModel<ViewAppointmentViewModel>().AppointmentList.Single();
             Assert.Equal(day.AddHours(15), booked.AppointmentDate);
