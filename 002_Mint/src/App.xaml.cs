@@ -11,7 +11,8 @@ namespace Mint
     {
         #region Properties
         /// <summary>
-        /// Application.Properties keys of the saved credentials.
+        /// Keys of the saved credentials: the user name in Application.Properties, the password in
+        /// the device's SecureStorage.
         /// </summary>
         public const string UserName = "UserName";
         public const string Password = "Password";
@@ -38,7 +39,7 @@ namespace Mint
             InitializeComponent();
             // Saved credentials log in at once.
             var userName = Properties.ContainsKey(UserName) ? Properties[UserName] as string : null;
-            var password = Properties.ContainsKey(Password) ? Properties[Password] as string : null;
+            var password = Xamarin.Essentials.SecureStorage.GetAsync(Password).Result;
             var isLogin = !string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password);
             MainPage = new LoginPage()
             {

@@ -36,6 +36,7 @@ namespace Mint.Phone
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IDeserializer>(new PropertiesFile(Path.Combine(dataFolder, "properties.json")));
             DependencyService.RegisterSingleton<IGpsDependencyService>(new GpsService());
+            Xamarin.Essentials.SecureStorage.Folder = Path.Combine(dataFolder, "keystore");
 
             var idFile = Path.Combine(dataFolder, "device-id");
             if (!File.Exists(idFile))

@@ -201,4 +201,34 @@ namespace Xamarin.Essentials
             Console.WriteLine("[settings] opens the app's settings");
         }
     }
+
+    /// <summary>
+    /// The phone's keystore: each key's value in its own file in the folder the phone names.
+    /// </summary>
+    public static class SecureStorage
+    {
+        public static string Folder { get; set; }
+
+        public static Task<string> GetAsync(string key)
+        {
+            var path = Path.Combine(Folder, key);
+            return Task.FromResult(File.Exists(path) ? File.ReadAllText(path) : null);
+        }
+
+        public static Task SetAsync(string key, string value)
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, key), value);
+            return Task.CompletedTask;
+        }
+
+        public static bool Remove(string key)
+        {
+            var path = Path.Combine(Folder, key);
+            if (!File.Exists(path))
+                return false;
+            File.Delete(path);
+            return true;
+        }
+    }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Mint.Model;
 using Mint.View;
@@ -44,6 +45,7 @@ namespace Mint.Tests
             Assert.IsType<DashBoaredPage>(Phone.CurrentPage);
             Assert.Equal("Ann", App.CurrentUser.FirstName);
             Assert.DoesNotContain(Phone.Alerts, alert => alert.StartsWith("alert"));
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(DataFolder, "properties.json")));
 
             StartPhone();
             Assert.IsType<DashBoaredPage>(Phone.CurrentPage);

@@ -441,7 +441,8 @@ namespace Mint.ViewModel
                         {
                             //set properties for login user
                             Application.Current.Properties[App.UserName] = Email;
-                            Application.Current.Properties[App.Password] = Password;
+                            Application.Current.Properties.Remove(App.Password);
+                            SecureStorage.SetAsync(App.Password, Password);
                             Application.Current.SavePropertiesAsync();
                             App.CurrentUser = response;
                             DeviceRegister();
@@ -454,7 +455,7 @@ namespace Mint.ViewModel
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             Application.Current.Properties[App.UserName] = string.Empty;
-                            Application.Current.Properties[App.Password] = string.Empty;
+                            SecureStorage.Remove(App.Password);
                             if (response.message == "Your account is not verified, Please verify it to enjoy service")
                             {
                                 IsEmailVisible = true;

@@ -294,8 +294,7 @@ namespace Mint.ViewModel
                 Application.Current.MainPage = new LoginPage(){
                     BindingContext = new LoginPageViewModel( false,null,null ),
                 };
-                Application.Current.Properties[App.Password] = string.Empty;
-                Application.Current.SavePropertiesAsync();
+                Xamarin.Essentials.SecureStorage.Remove(App.Password);
             })); }
             set
             {
@@ -407,11 +406,10 @@ namespace Mint.ViewModel
                         if (response != null && response.success)
                         {
                             Application.Current.MainPage.DisplayAlert("Success", response.message, "Ok");
-                            Application.Current.Properties[App.Password] = Password;
-                            Application.Current.SavePropertiesAsync();
+                            Xamarin.Essentials.SecureStorage.SetAsync(App.Password, Password);
                             Application.Current.MainPage.Navigation.PopAsync();
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("Alert", response.message, "Ok");
                         }
@@ -526,7 +524,7 @@ namespace Mint.ViewModel
                                 {
                                     BindingContext = new LoginPageViewModel(false, null, null),
                                 };
-                                Application.Current.Properties[App.Password] = string.Empty;
+                                Xamarin.Essentials.SecureStorage.Remove(App.Password);
                                 Application.Current.Properties[App.UserName] = string.Empty;
                                 Application.Current.SavePropertiesAsync();
 
