@@ -128,7 +128,8 @@ namespace Mint.Tests
         [InlineData(400, "{\"success\":false,\"message\":\"Refused by the server\"}", "alert: Refused by the server", false)]
         [InlineData(500, "", "Alert: Internal Server Error", false)]
         [InlineData(401, "", null, true)]
-        public void ServiceCallerHandsA400AndA500ToTheCallerAndDropsA401(int status, string body, string alert, bool stillBusy)
+        [InlineData(200, "<html>", "Alert: Unexpected character encountered while parsing value: <. Path '', line 0, position 0.", false)]
+        public void ServiceCallerHandsA400A500AndAnUnreadableBodyToTheCallerAndDropsA401(int status, string body, string alert, bool stillBusy)
         {
             using var api = new FakeApi(path => (status, body));
             StartPhone(api.Url);
@@ -138,6 +139,24 @@ namespace Mint.Tests
             Assert.Equal(alert, Phone.Alerts.LastOrDefault());
             // The callback's finally clears the busy flag; with no callback it stays up.
             Assert.Equal(stillBusy, ViewModel<LoginPageViewModel>().IsBusy);
+        }
+
+        [Fact]
+        public void ServiceCallerShowsARefusedConnectionAndAnUnreadableDayListAndEndsTheCall()
+        {
+            string closed;
+            using (var gone = new FakeApi(path => (200, "")))
+                closed = gone.Url;
+            StartPhone(closed);
+            LogIn("ann@example.com");
+            Assert.StartsWith("Alert: Connection refused", Phone.Alerts.Last());
+            Assert.False(ViewModel<LoginPageViewModel>().IsBusy);
+
+            using var api = new FakeApi(path => (200, path == "Appointment/getserviceavailabilityconfigs" ? "<html>" : "{\"success\":true,\"userId\":1,\"token\":\"t\"}"));
+            StartPhone(api.Url);
+            LogIn("ann@example.com");
+            Assert.IsType<DashBoaredPage>(Phone.CurrentPage);
+            Assert.Contains("Alert: Unexpected character encountered while parsing value: <. Path '', line 0, position 0.", Phone.Alerts);
         }
     }
 }

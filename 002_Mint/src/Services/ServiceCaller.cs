@@ -53,8 +53,8 @@ namespace Mint.Services
 
         /// <summary>
         /// Posts the request as JSON, leaving out null properties, and invokes the callback only
-        /// for 200, 201, 400 and 500; for any other status, or when an exception is swallowed, the
-        /// callback never runs and callers waiting on it receive nothing.
+        /// for 200, 201, 400 and 500, or with nothing after a failed request or a body that does
+        /// not parse; for any other status the callback never runs.
         /// </summary>
         public async Task CallHostService<TRequest, TResponse>(TRequest request, string methodName, Action<TResponse> callback)
         {
@@ -84,11 +84,10 @@ namespace Mint.Services
             }
 
             client.Timeout = new TimeSpan(0, 0, SERVICE_TIME_OUT);
-            // This await sits outside the try, so a network failure or timeout throws to the
-            // caller rather than being swallowed.
-            var resultResource = await client.PostAsync(BaseAddress + methodName, httpContent);
             try
             {
+                // A network failure or timeout ends in the catch below.
+                var resultResource = await client.PostAsync(BaseAddress + methodName, httpContent);
 
                 var resultcode = resultResource.StatusCode;
                 switch (resultcode)
@@ -113,10 +112,10 @@ namespace Mint.Services
                     case System.Net.HttpStatusCode.BadRequest:
                         {
                             var responseResult = resultResource.Content.ReadAsStringAsync();
-                            // Because || binds looser than &&, the body is parsed whenever the
-                            // method name lacks "token", even if the body is empty; with "token"
-                            // in the name, the callback receives the default value.
-                            if (!string.IsNullOrEmpty(responseResult.Result) && !methodName.Contains("invitation") || !methodName.Contains("token")) { jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result); }
+                            // The body is parsed only when there is one and the method name has
+                            // neither "invitation" nor "token"; otherwise the callback receives
+                            // the default value.
+                            if (!string.IsNullOrEmpty(responseResult.Result) && !methodName.Contains("invitation") && !methodName.Contains("token")) { jsonResponse = JsonConvert.DeserializeObject<TResponse>(responseResult.Result); }
 
 
                             callback.Invoke(jsonResponse);
@@ -150,7 +149,13 @@ namespace Mint.Services
             }
             catch (Exception ex)
             {
-
+                // A failed request or a body that does not parse is shown like a server error, and
+                // the caller still gets its callback, with nothing, unless it had the body already.
+                if (jsonResponse == null)
+                {
+                    App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
+                    callback.Invoke(jsonResponse);
+                }
             }
         }
         /// <summary>
@@ -167,8 +172,8 @@ namespace Mint.Services
         }
 
         /// <summary>
-        /// Sends a GET and calls back only on 200 with a body that parses; errors from the request
-        /// or parsing are swallowed and the callback is skipped.
+        /// Sends a GET and calls back on 200, or with nothing, after showing the error, when the
+        /// request fails or the body does not parse.
         /// </summary>
         public async Task CallHostGetService<TResponse>(string methodName, Action<TResponse> callback)
         {
@@ -202,8 +207,11 @@ namespace Mint.Services
                             }
                             catch (Exception ex)
                             {
-
-
+                                if (jsonResponse == null)
+                                {
+                                    App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
+                                    callback.Invoke(jsonResponse);
+                                }
                             }
                         }
                         break;
@@ -225,7 +233,8 @@ namespace Mint.Services
             }
             catch (Exception ex)
             {
-
+                App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
+                callback.Invoke(default(TResponse));
             }
         }
 

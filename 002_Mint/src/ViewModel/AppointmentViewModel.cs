@@ -1730,7 +1730,7 @@ namespace Mint.ViewModel
                                 await Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }
                         }
-                        else
+                        else if (response != null)
                         {
 
                             await Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
@@ -1840,7 +1840,7 @@ namespace Mint.ViewModel
                                 IsBusy = false;
                                 LoadCarList(SelectedCar);
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
 
@@ -2352,7 +2352,7 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        if (response.success)
+                        if (response != null && response.success)
                         {
 
                             this.FirstStep = false;
@@ -2375,7 +2375,7 @@ namespace Mint.ViewModel
                             this.SelectedCar = new CarClass();
                             this.Address = string.Empty;
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
 
@@ -2505,7 +2505,7 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        if (response.success)
+                        if (response != null && response.success)
                         {
                             this.FirstStep = false;
                             this.IsAddVehicalePanel = false;
@@ -2518,7 +2518,7 @@ namespace Mint.ViewModel
                                 BindingContext = new ViewAppointmentViewModel()
                             });
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
 

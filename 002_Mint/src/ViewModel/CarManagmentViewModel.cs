@@ -219,7 +219,7 @@ namespace Mint.ViewModel
                             // bindings refresh through the CarList change notice.
                             CarList = response.data.ToObservableCollection();
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
@@ -271,7 +271,7 @@ namespace Mint.ViewModel
                             // removing the item locally.
                             LoadCarList();
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
@@ -327,7 +327,7 @@ namespace Mint.ViewModel
                             Application.Current.MainPage.DisplayAlert("Success", response.message, "Ok");
                             Application.Current.MainPage.Navigation.PopAsync();
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }

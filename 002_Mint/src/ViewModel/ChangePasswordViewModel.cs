@@ -172,7 +172,7 @@ namespace Mint.ViewModel
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
@@ -188,6 +188,8 @@ namespace Mint.ViewModel
             }
             catch (System.Exception ex)
             {
+                IsBusy = false;
+                Application.Current.MainPage.DisplayAlert("alert", ex.Message, "Ok");
             }
         }
 

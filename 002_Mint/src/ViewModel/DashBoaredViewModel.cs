@@ -141,9 +141,7 @@ namespace Mint.ViewModel
             {
                 try
                 {
-                    // Unlike the other loads, response is not null-checked here before reading
-                    // success.
-                    if (response.success && response.data != null)
+                    if (response != null && response.success && response.data != null)
                     {
                         // App.PackageList keeps every product type, while PackageList keeps only
                         // service items plus the three link cards.
@@ -220,7 +218,7 @@ namespace Mint.ViewModel
             {
                 try
                 {
-                    if (response.success && response.data != null)
+                    if (response != null && response.success && response.data != null)
                     {
                         // Stored app-wide for use by other screens.
                         App.ServiceLocation = response.data.ToObservableCollection();

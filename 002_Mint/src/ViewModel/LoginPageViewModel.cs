@@ -319,7 +319,7 @@ namespace Mint.ViewModel
                                 Application.Current.MainPage.DisplayAlert("Success", response.message, "Ok");
 
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }
@@ -376,7 +376,7 @@ namespace Mint.ViewModel
                             };
                             Application.Current.MainPage.DisplayAlert("Success", response.message, "Ok");
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
@@ -451,7 +451,7 @@ namespace Mint.ViewModel
                                 BindingContext = new DashBoaredViewModel()
                             });
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             Application.Current.Properties[App.UserName] = string.Empty;
@@ -503,7 +503,7 @@ namespace Mint.ViewModel
             {
                 try
                 {
-                    if (response == null || !response.success)
+                    if (response != null && !response.success)
                     {
                         Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                     }
@@ -530,7 +530,7 @@ namespace Mint.ViewModel
                 }
                 IsBusy = true;
                 bool isError = false;
-                if (!string.IsNullOrEmpty(Email) && !ValidateEmail(Email))
+                if (string.IsNullOrEmpty(Email) || !ValidateEmail(Email))
                 {
                     isError = true;
                     IsEmailRequired = true;
@@ -552,7 +552,7 @@ namespace Mint.ViewModel
                                     BindingContext = this
                                 };
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }
@@ -573,10 +573,6 @@ namespace Mint.ViewModel
                 }
             }
             catch (Exception)
-            {
-                return;
-            }
-            finally
             {
                 IsBusy = false;
             }
@@ -621,7 +617,7 @@ namespace Mint.ViewModel
                                     BindingContext = this
                                 };
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }
@@ -672,7 +668,7 @@ namespace Mint.ViewModel
                         {
                             Application.Current.MainPage.DisplayAlert("success", response.message, "Ok");
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }

@@ -474,7 +474,7 @@ namespace Mint.ViewModel
                                 App.CurrentUser.Phone = PhoneNumber;
                                 UserName = App.CurrentUser.FirstName + " " + App.CurrentUser.LastName;
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }
@@ -529,7 +529,7 @@ namespace Mint.ViewModel
                                 Application.Current.SavePropertiesAsync();
 
                             }
-                            else
+                            else if (response != null)
                             {
                                 Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                             }

@@ -409,10 +409,10 @@ namespace Mint.ViewModel
             {
                 try
                 {
-                    if (response.success)
+                    if (response != null && response.success)
                     {
                         ObservableCollection<AppointmentViewList> appoimentList = new ObservableCollection<AppointmentViewList>();
-                        if (response.data != null && carList!=null)
+                        if (response.data != null)
                         {
                             foreach (var item in response.data)
                             {
@@ -449,11 +449,10 @@ namespace Mint.ViewModel
                             AppointmentList = appoimentList;
                         }
                     }
-                    else
+                    else if (response != null)
                     {
 
-                        // This path has no catch block, so a null response throws inside the
-                        // callback after the finally block resets IsBusy.
+                        // A null response has been shown by the service caller already.
                         Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                     }
                 }
@@ -496,11 +495,11 @@ namespace Mint.ViewModel
                         {
                             carList = response.data.ToObservableCollection();
                         }
-                        else
+                        else if (response != null)
                         {
 
-                            // A null response reaches this branch, and reading its message throws.
-                            // The catch hides that, and finally still loads the appointments.
+                            // A null response has been shown by the service caller already; the
+                            // finally still loads the appointments.
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
                     }
@@ -563,7 +562,7 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        if (response.success)
+                        if (response != null && response.success)
                         {
                             // The item is removed locally first so the page updates at once, then
                             // LoadAppointment reloads from the server. That reload is skipped if
@@ -575,7 +574,7 @@ namespace Mint.ViewModel
                             LoadAppointment();
 
                         }
-                        else
+                        else if (response != null)
                         {
                             Application.Current.MainPage.DisplayAlert("alert", response.message, "Ok");
                         }
