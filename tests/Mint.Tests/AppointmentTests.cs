@@ -50,6 +50,23 @@ namespace Mint.Tests
             Phone.Press("Profile");
             Phone.Press("My appointments");
             Assert.Equal(new[] { ids[0] }, Appointments.AppointmentList.Select(a => a.Id));
+
+            // The extras of an appointment seen are not ticked in a new booking.
+            Phone.Input("back");
+            Phone.Input("back");
+            Phone.Press("Book Now");
+            Phone.Press("Next");
+            Phone.Type("Phone number", "5125550100");
+            Phone.Type("Address", "1 Main St");
+            Phone.Type("City", "Round Rock");
+            Phone.Type("State", "TX");
+            Phone.Type("Zip code", "78664");
+            Phone.Press("Next");
+            PickDay(NextOpenDay());
+            Phone.Press("03:00 PM");
+            Phone.Press("Next");
+            Assert.Contains("Perfume", Screen);
+            Assert.DoesNotContain("[x]", Screen);
         }
 
         [Fact]

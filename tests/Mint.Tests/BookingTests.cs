@@ -30,9 +30,9 @@ namespace Mint.Tests
         protected AppointmentViewModel Booking => ViewModel<AppointmentViewModel>();
 
         /// <summary>Signs up, logs in and walks the booking page to the day step for the postal code.</summary>
-        protected void OpenDateStep(string zipCode = "78664", string package = "Book Now", int nth = 0)
+        protected void OpenDateStep(string zipCode = "78664", string package = "Book Now", int nth = 0, string apiUrl = null)
         {
-            StartPhone();
+            StartPhone(apiUrl);
             Register("ann@example.com");
             LogIn("ann@example.com");
             Phone.Press(package, nth);
@@ -179,6 +179,35 @@ namespace Mint.Tests
         }
 
         [Fact]
+        public void TheNearestCoveringCentreIsTakenAndDaysClosedSinceTheCalendarWasBuiltAreHolidays()
+        {
+            OpenDateStep();
+            var closed = NextOpenDay();
+            Assert.False(CalendarPageViewModel._staticCalendarList.Single(d => d.Date == closed).HolidayDate);
+
+            // Another server: a Round Rock centre covering 5 miles, nearer Pflugerville than Austin is, and the day closed.
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            var centre = data["Centres"][1];
+            (centre["City"], centre["PostalCode"], centre["Latitude"], centre["Longitude"], centre["DistanceCoverage"]) = ("Round Rock", "78664", "30.5146", "-97.6683", 5);
+            ((JArray)data["Availability"]).Add(new JObject { ["ConfigDate"] = closed.ToString("yyyy-MM-dd"), ["IsAvailable"] = false });
+            var path = Path.Combine(DataFolder, "other.json");
+            File.WriteAllText(path, data.ToString());
+            var other = MintApi.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, path);
+            other.StartAsync().Wait();
+            try
+            {
+                OpenDateStep("78660", apiUrl: other.Urls.First() + "/api/");
+                Assert.DoesNotContain(Phone.Alerts, alert => alert.Contains("not supported"));
+                Assert.NotEmpty(Booking.TimeslotList);
+                Assert.True(CalendarPageViewModel._staticCalendarList.Single(d => d.Date == closed).HolidayDate);
+            }
+            finally
+            {
+                other.StopAsync().Wait();
+            }
+        }
+
+        [Fact]
         public void TheCalendarGridHasAColumnPerWeekdayWithABlankBeforeDayOne()
         {
             OpenDateStep();
@@ -197,6 +226,9 @@ namespace Mint.Tests
                 Assert.Equal(DateTime.DaysInMonth(first.Year, first.Month), calendar.CalendarList.Sum(c => c.Count(d => d.DayName != null)));
                 Phone.Press(">");
             }
+            Phone.Press(calendar.CurrentMonthYear);
+            Phone.Press((DateTime.Today.Year + 1).ToString());
+            Assert.Single(CalendarPageViewModel._staticCalendarList, d => d.CurrentDate);
         }
 
         [Fact]

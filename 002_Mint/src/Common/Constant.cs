@@ -119,7 +119,6 @@ namespace Mint.Common
         {
             int index = -1;
             var enumerator = self.GetEnumerator();
-            enumerator.Reset();
             int i = 0;
             while (enumerator.MoveNext())
             {

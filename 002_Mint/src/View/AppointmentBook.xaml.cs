@@ -39,7 +39,7 @@ namespace Mint.View
             try
             {
                 // The sender is cast to Button even though this is wired as a tap handler. Any
-                // other sender type throws into the empty catch.
+                // other sender type throws into the catch, which shows the error.
                 var button = (Button)sender;
                 CalendarPageViewModel mimeType = (CalendarPageViewModel)button.BindingContext;
 
@@ -49,10 +49,14 @@ namespace Mint.View
                 if (App.IsTwelveTimeFormat)
                 {
                     // In twelve-hour mode, PM adds 12 except at 12 itself. For example, 3 PM gives
-                    // 15, and 12 PM stays 12. 12 AM stays 12, not 0.
+                    // 15, and 12 PM stays 12. 12 AM is midnight, 0.
                     if (mimeType.AMPMSelecte.TimeString == "PM" && hr < 12)
                     {
                         hr = 12 + hr;
+                    }
+                    else if (mimeType.AMPMSelecte.TimeString == "AM" && hr == 12)
+                    {
+                        hr = 0;
                     }
 
                 }
@@ -66,7 +70,7 @@ namespace Mint.View
             }
             catch (Exception ex)
             {
-
+                Application.Current.MainPage.DisplayAlert("alert", ex.Message, "Ok");
             }
         }
 

@@ -141,6 +141,9 @@ namespace Mint.ViewModel
                 // Only products of type Item are offered as extras. The service package itself
                 // comes from SelectedPackage.
                 this.PackageList = App.PackageList?.Where(x => x.ProductType == HostServices.ProductType.Item)?.ToObservableCollection(); ;
+                // The extras start ticked as they are in the appointment being edited, and unticked
+                // for a new booking.
+                PackageList?.ToList().ForEach(x => x.IsSelected = SelectedPackageList?.Any(s => s.Id == x.Id) == true);
 
                 // Whether any extras exist decides if the extra-products step is shown. It also
                 // decides the progress labels: 70% on the date step and 75% on the extras step
@@ -1138,10 +1141,10 @@ namespace Mint.ViewModel
                                    Progress = "25%";
                                }
 
-                               BoxViewFirstColor = "#FFFFF";
+                               BoxViewFirstColor = "#FFFFFF";
 
-                               BoxViewFourthColor = "#FFFFF";
-                               BoxViewSeconndColor = "#FFFFF";
+                               BoxViewFourthColor = "#FFFFFF";
+                               BoxViewSeconndColor = "#FFFFFF";
                                BoxViewThirdColor = "#FFFFFF";
                            }
                            else if (IsServicesDatePicker == true)
@@ -1157,7 +1160,7 @@ namespace Mint.ViewModel
                                IsAdditioanlProdcut = false;
                                BoxViewFirstColor = "#3c4442";
 
-                               BoxViewSeconndColor = "#FFFFF";
+                               BoxViewSeconndColor = "#FFFFFF";
                            }
                            else if (IsAdditioanlProdcut == true)
                            {
@@ -1324,7 +1327,7 @@ namespace Mint.ViewModel
                                    // adjustment.
                                    TimeSpan time = new TimeSpan(Convert.ToInt32(dataSTring[0]), Convert.ToInt32(dataSTring[1].ToUpper().Replace("AM", string.Empty).Replace("PM", string.Empty).Trim()), 0);
                                    this.FinalDateTime = new DateTime(this.SelectedDate?.Year ?? 0, this.SelectedDate?.Month ?? 0, this.SelectedDate?.Day ?? 0, 0, 0, 0);
-                                   this.FinalDateTime.Add(time);
+                                   this.FinalDateTime = this.FinalDateTime.Add(time);
                                    // This string is later parsed back with Convert.ToDateTime to
                                    // fill AppointmentDate in both the create and edit requests.
                                    // Changing its "dd,MMM,yyyy" + " " + slot format changes what
@@ -1590,8 +1593,8 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        // The switch toggles. Turning it off clears the address fields but keeps
-                        // the last GPS fix in location.
+                        // The switch toggles. Turning it off clears the address fields and the
+                        // last GPS fix in location.
                         this.IsCurrentLocation = !this.IsCurrentLocation;
                         if (this.IsCurrentLocation)
                         {
@@ -1633,6 +1636,7 @@ namespace Mint.ViewModel
                             this.City = string.Empty;
                             this.State = string.Empty;
                             this.ZipCode = string.Empty;
+                            location = null;
                         }
 
                     }
@@ -2019,10 +2023,9 @@ namespace Mint.ViewModel
                                 var timeslotNearApproved = timeslotNear.FirstOrDefault(x => x.IsApproved);
                                 if (timeslotNearApproved != null)
                                 {
-                                    // The approved centre is taken only if it is also the nearest
-                                    // overall. When the nearest centre is not approved, this
-                                    // yields null and the slot load below sees no centre.
-                                    var timeslotNear12 = timeslotNear.FirstOrDefault(x => x.Distance == lowestlocation && x.IsApproved);
+                                    // The nearest of the centres that cover the customer is taken,
+                                    // even when a nearer one does not cover them.
+                                    var timeslotNear12 = timeslotNear.Where(x => x.IsApproved).OrderBy(x => x.Distance).First();
 
                                     timeSlotClass=  selectedTimeSlotClass = timeslotNear12;
                                     this.LoadAppointmentslot();
@@ -2339,7 +2342,7 @@ namespace Mint.ViewModel
                         IsActive = item.IsActive,
                         ProductFeatures = item.ProductFeatures,
                         DiscountAmount = item.DiscountAmount,
-                        Id = SelectedPackage.Id,
+                        Id = item.Id,
                         ProductId = Convert.ToInt32(item.Id),
                         Name = item.Name,
                         ProductType = item.ProductType

@@ -359,7 +359,7 @@ namespace Mint.ViewModel
         /// <summary>
         /// Builds the lists and cache first, then selects the hour, minute and year from the given
         /// date, then starts filling the grid. The commands are created last, so they are null if
-        /// an earlier step throws, because the exception is swallowed below.
+        /// an earlier step throws; the exception is then shown.
         /// </summary>
         public CalendarPageViewModel(DateTime _selectedDate, bool ispreviousSelectRestrict = false, AppointmentViewModel _appointmentViewModel = null)
         {
@@ -421,7 +421,7 @@ namespace Mint.ViewModel
                 SelectedYearItemsIndex = new List<int>() { Convert.ToInt32
                         (dummyYearList.Count-1 - dummyYearList.FindIndex(x => x.TimeString == _selectedDate.Year.ToString())) };
                 // The task is not awaited, so the grid fills after the constructor returns. Errors
-                // inside it are swallowed by BindDatesAsync itself.
+                // inside it are shown by BindDatesAsync itself.
                 _ = BindDatesAsync(_selectedDate.Year, _selectedDate.Month, _selectedDate.ToString("MMM"), _selectedDate);
                 LoadHourMinuteTimeZone();
 
@@ -439,13 +439,13 @@ namespace Mint.ViewModel
                    WheelHour,
                    WheelMinute,
                     };
-                    IsFullDayorAmPM = false;
-                    IsAmPMVisibal = true;
+                    IsFullDayorAmPM = true;
+                    IsAmPMVisibal = false;
                 }
                 else
                 {
-                    IsFullDayorAmPM = true;
-                    IsAmPMVisibal = false;
+                    IsFullDayorAmPM = false;
+                    IsAmPMVisibal = true;
                     MultiItemSource = new[] {
                     WheelHour,
                     WheelMinute,
@@ -550,6 +550,7 @@ namespace Mint.ViewModel
                         item = YearList[tuple.Item2];
                     SelectedYearItemsIndex = tuple.Item3;
                     dummyYearList.ForEach(x => x.SelectedTime = false);
+                    item.SelectedTime = true;
                     int pickedYear = Convert.ToInt32(item.TimeString);
                     if (pickedYear > 0)
                     {
@@ -577,6 +578,7 @@ namespace Mint.ViewModel
             }
             catch (Exception ex)
             {
+                Application.Current.MainPage.DisplayAlert("alert", ex.Message, "Ok");
             }
         }
         public CalendarPageViewModel()
@@ -719,8 +721,7 @@ namespace Mint.ViewModel
                 _staticCalendarList = new List<CalendarModel>();
 
             // The cache is filled only while it is empty. Holiday flags, including those from
-            // App.AppointmentSlotConfigurations, are fixed when it is first built, and later
-            // changes to that configuration do not reach the cached days.
+            // App.AppointmentSlotConfigurations, are worked out again below each time it is reused.
             if (_staticCalendarList.Count == 0)
             {
                 for (int year = MinYear; year <= MaxYear; year++)
@@ -738,9 +739,9 @@ namespace Mint.ViewModel
                             date0.Month = mont;
                             date0.DateInNumber = day;
                             date0.DateInNumberStr = day.ToString() ?? "";
-                            date0.DayName = date.ToString("ddd");
-                            // "ddd" gives the current culture's abbreviation, so weekends are
-                            // marked only when that culture abbreviates them as "Sat" and "Sun".
+                            // The invariant culture's names match the grid's column headers in
+                            // any device language.
+                            date0.DayName = date.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
                             if (date0.DayName == "Sat" || date0.DayName == "Sun")
                             {
                                 date0.HolidayDate = true;
@@ -777,6 +778,7 @@ namespace Mint.ViewModel
                     }
                 }
                 _staticCalendarList.Where(f => f.CurrentDate).ToList().ForEach(f => f.CurrentDate = false);
+                _staticCalendarList.ForEach(f => f.HolidayDate = f.DayName == "Sat" || f.DayName == "Sun" || App.AppointmentSlotConfigurations?.FirstOrDefault(x => x.ConfigDate.Date == f.Date && (!x.IsAvailable)) != null);
             }
 
             // YearList holds the years newest first. The years compare correctly as strings
@@ -807,6 +809,7 @@ namespace Mint.ViewModel
                 {
                     if (newDate != null)
                     {
+                        _staticCalendarList.Where(f => f.CurrentDate).ToList().ForEach(f => f.CurrentDate = false);
                         dates.Where(f => f.DateInNumber == newDate?.Day).FirstOrDefault().CurrentDate = true;
                         SelectedDate = newDate.Value;
                         CurrentDate = newDate.Value;
@@ -897,7 +900,7 @@ namespace Mint.ViewModel
             }
             catch (Exception ex)
             {
-
+                Application.Current.MainPage.DisplayAlert("alert", ex.Message, "Ok");
             }
             finally
             {
@@ -987,9 +990,11 @@ namespace Mint.ViewModel
                 return new Command(() =>
                 {
                     _ = CurrentDate;
+                    // Like moving forward, taps are ignored while a month is still being drawn.
+                    if (IsBusy)
+                        return;
                     bool DisableButton = false;
                     // Moving back stops at January of MinYear, the first month in the cache.
-                    // Unlike moving forward, this does not check IsBusy.
                     if (MinYear == CurrentDate.Year)
                         if ((CurrentDate.Month == 1))
                             DisableButton = true;
