@@ -72,10 +72,9 @@ namespace Mint.ViewModel
                 try
                 {
 
-                    // If the appointment has no products, PackageList keeps its previous contents.
-                    // A null AppointmentProducts or a null productClassList throws, and the empty
-                    // catch swallows it.
-                    if (_selectedAppointment != null && _selectedAppointment.AppointmentProducts.Any())
+                    // An appointment with no products, or a missing productClassList, leaves
+                    // PackageList empty rather than showing the previous appointment's.
+                    if (_selectedAppointment?.AppointmentProducts != null)
                     {
                         PackageList = new ObservableCollection<ProductClass>();
                         var packageList = new ObservableCollection<ProductClass>();
@@ -85,7 +84,7 @@ namespace Mint.ViewModel
 
                             // Only products of type Item that are known locally are shown. Product
                             // ids with no match in productClassList are dropped without notice.
-                            var packageListResponse = productClassList.FirstOrDefault(x => x.Id == item.ProductId && x.ProductType == Common.HostServices.ProductType.Item);
+                            var packageListResponse = productClassList?.FirstOrDefault(x => x.Id == item.ProductId && x.ProductType == Common.HostServices.ProductType.Item);
 
                             if (packageListResponse != null)
                             {
@@ -233,10 +232,9 @@ namespace Mint.ViewModel
                     try
                     {
                         SelectedAppointment = obj;
-                        // The first product of the appointment sets SelectedPackage. If that
-                        // product list is empty, the index throws and the catch skips navigation,
-                        // so no detail page opens.
-                        SelectedPackage = App.PackageList.FirstOrDefault(x => x.Id == SelectedAppointment.AppointmentProducts[0].ProductId);
+                        // The first product of the appointment sets SelectedPackage; with no
+                        // products or no package list it stays empty and the page still opens.
+                        SelectedPackage = App.PackageList?.FirstOrDefault(x => x.Id == SelectedAppointment.AppointmentProducts.FirstOrDefault()?.ProductId);
                         // The detail page reuses this view model as its binding context, so cancel
                         // and edit there act on the same SelectedAppointment and AppointmentList.
                         Application.Current.MainPage.Navigation.PushAsync(new AppointmentDetailPage() { BindingContext = this });
@@ -403,7 +401,7 @@ namespace Mint.ViewModel
             };
 
             // The list is cleared before the call, so the page shows empty until the response
-            // arrives. On failure or a null carList it stays empty.
+            // arrives. On failure it stays empty.
             AppointmentList = new ObservableCollection<AppointmentViewList>();
             ServiceCaller.CallHostService<AppointmentListRequest, AppointmentListResposne>(request, "Appointment/getappoinementsbyuserid", (response) =>
             {
@@ -512,8 +510,7 @@ namespace Mint.ViewModel
 
                         IsBusy = false;
                         // Calling this in finally means appointments load even when the car call
-                        // fails. LoadAppointment then skips filling the list because carList is
-                        // null.
+                        // fails; they then show without their cars.
                         LoadAppointment();
                     }
                 });
@@ -540,7 +537,7 @@ namespace Mint.ViewModel
                     Id = SelectedAppointment.Id,
 
                     TotalAmount = (decimal)SelectedAppointment.TotalAmount,
-                    CarInfoId = SelectedAppointment.Id,
+                    CarInfoId = SelectedAppointment.CarInfoId,
                     FirstName = FirstName,
                     LastName = LastName,
                     PhoneNumber = SelectedAppointment.PhoneNumber,
