@@ -149,14 +149,19 @@ namespace Mint.Services
             }
             catch (Exception ex)
             {
-                // A failed request or a body that does not parse is shown like a server error, and
-                // the caller still gets its callback, with nothing, unless it had the body already.
+                // The caller still gets its callback, unless it had the body already.
                 if (jsonResponse == null)
-                {
-                    App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
-                    callback.Invoke(jsonResponse);
-                }
+                    ShowFailure(ex, callback);
             }
+        }
+        /// <summary>
+        /// Shows a failed request or a body that does not parse like a server error, then calls
+        /// back with nothing, so the caller still ends its call.
+        /// </summary>
+        private static void ShowFailure<TResponse>(Exception ex, Action<TResponse> callback)
+        {
+            App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
+            callback.Invoke(default(TResponse));
         }
         /// <summary>
         /// Uploads are not supported by this implementation and always throw.
@@ -208,10 +213,7 @@ namespace Mint.Services
                             catch (Exception ex)
                             {
                                 if (jsonResponse == null)
-                                {
-                                    App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
-                                    callback.Invoke(jsonResponse);
-                                }
+                                    ShowFailure(ex, callback);
                             }
                         }
                         break;
@@ -233,8 +235,7 @@ namespace Mint.Services
             }
             catch (Exception ex)
             {
-                App.Current.MainPage.DisplayAlert("Alert", ex.Message, "Ok");
-                callback.Invoke(default(TResponse));
+                ShowFailure(ex, callback);
             }
         }
 

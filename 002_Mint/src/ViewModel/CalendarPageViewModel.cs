@@ -704,6 +704,15 @@ namespace Mint.ViewModel
             WeekList.Add("SAT");
         }
         /// <summary>
+        /// A weekend day is a holiday. A day is also a holiday when any slot configuration for that
+        /// date is marked unavailable, even if it falls on a weekday.
+        /// </summary>
+        private static bool IsHolidayDate(CalendarModel day)
+        {
+            return day.DayName == "Sat" || day.DayName == "Sun"
+                || App.AppointmentSlotConfigurations?.FirstOrDefault(x => x.ConfigDate.Date == day.Date && (!x.IsAvailable)) != null;
+        }
+        /// <summary>
         /// Sets the year bounds, builds the shared day cache on first use, and appends this
         /// instance's years to YearList.
         /// </summary>
@@ -742,16 +751,7 @@ namespace Mint.ViewModel
                             // The invariant culture's names match the grid's column headers in
                             // any device language.
                             date0.DayName = date.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
-                            if (date0.DayName == "Sat" || date0.DayName == "Sun")
-                            {
-                                date0.HolidayDate = true;
-                            }
-                            // A day is also a holiday when any slot configuration for that date is
-                            // marked unavailable, even if it falls on a weekday.
-                            if (App.AppointmentSlotConfigurations?.FirstOrDefault(x => x.ConfigDate.Date == date && (!x.IsAvailable)) != null)
-                            {
-                                date0.HolidayDate = true;
-                            }
+                            date0.HolidayDate = IsHolidayDate(date0);
                             MonthList.Add(date0);
 
                         }
@@ -778,7 +778,7 @@ namespace Mint.ViewModel
                     }
                 }
                 _staticCalendarList.Where(f => f.CurrentDate).ToList().ForEach(f => f.CurrentDate = false);
-                _staticCalendarList.ForEach(f => f.HolidayDate = f.DayName == "Sat" || f.DayName == "Sun" || App.AppointmentSlotConfigurations?.FirstOrDefault(x => x.ConfigDate.Date == f.Date && (!x.IsAvailable)) != null);
+                _staticCalendarList.ForEach(f => f.HolidayDate = IsHolidayDate(f));
             }
 
             // YearList holds the years newest first. The years compare correctly as strings
