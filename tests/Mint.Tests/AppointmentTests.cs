@@ -56,12 +56,7 @@ namespace Mint.Tests
             Phone.Input("back");
             Phone.Press("Book Now");
             Phone.Press("Next");
-            Phone.Type("Phone number", "5125550100");
-            Phone.Type("Address", "1 Main St");
-            Phone.Type("City", "Round Rock");
-            Phone.Type("State", "TX");
-            Phone.Type("Zip code", "78664");
-            Phone.Press("Next");
+            EnterAddress();
             PickDay(NextOpenDay());
             Phone.Press("03:00 PM");
             Phone.Press("Next");

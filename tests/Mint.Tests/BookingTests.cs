@@ -27,6 +27,16 @@ namespace Mint.Tests
             return day;
         }
 
+        /// <summary>A copy of data.json with the change made, in a temporary file of that name.</summary>
+        protected static string ChangedData(string name, Action<JObject> change)
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            change(data);
+            var path = Path.Combine(Path.GetTempPath(), name);
+            File.WriteAllText(path, data.ToString());
+            return path;
+        }
+
         protected AppointmentViewModel Booking => ViewModel<AppointmentViewModel>();
 
         /// <summary>Signs up, logs in and walks the booking page to the day step for the postal code.</summary>
@@ -42,6 +52,12 @@ namespace Mint.Tests
             Phone.Type("Model", "Corolla");
             Phone.Type("Registration number", "ABC123");
             Phone.Press("Add vehicle");
+            EnterAddress(zipCode);
+        }
+
+        /// <summary>Fills the address step for the postal code and goes on to the day step.</summary>
+        protected void EnterAddress(string zipCode = "78664")
+        {
             Phone.Type("Phone number", "5125550100");
             Phone.Type("Address", "1 Main St");
             Phone.Type("City", "Round Rock");
@@ -186,17 +202,15 @@ namespace Mint.Tests
             Assert.False(CalendarPageViewModel._staticCalendarList.Single(d => d.Date == closed).HolidayDate);
 
             // Another server: a Round Rock centre covering 5 miles, nearer Pflugerville than Austin is, and the day closed.
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            var centre = data["Centres"][1];
-            (centre["City"], centre["PostalCode"], centre["Latitude"], centre["Longitude"], centre["DistanceCoverage"]) = ("Round Rock", "78664", "30.5146", "-97.6683", 5);
-            ((JArray)data["Availability"]).Add(new JObject { ["ConfigDate"] = closed.ToString("yyyy-MM-dd"), ["IsAvailable"] = false });
-            var path = Path.Combine(DataFolder, "other.json");
-            File.WriteAllText(path, data.ToString());
-            var other = MintApi.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, path);
-            other.StartAsync().Wait();
+            var other = StartApi(ChangedData("mint-round-rock.json", data =>
+            {
+                var centre = data["Centres"][1];
+                (centre["City"], centre["PostalCode"], centre["Latitude"], centre["Longitude"], centre["DistanceCoverage"]) = ("Round Rock", "78664", "30.5146", "-97.6683", 5);
+                ((JArray)data["Availability"]).Add(new JObject { ["ConfigDate"] = closed.ToString("yyyy-MM-dd"), ["IsAvailable"] = false });
+            }));
             try
             {
-                OpenDateStep("78660", apiUrl: other.Urls.First() + "/api/");
+                OpenDateStep("78660", apiUrl: UrlOf(other));
                 Assert.DoesNotContain(Phone.Alerts, alert => alert.Contains("not supported"));
                 Assert.NotEmpty(Booking.TimeslotList);
                 Assert.True(CalendarPageViewModel._staticCalendarList.Single(d => d.Date == closed).HolidayDate);
@@ -320,14 +334,8 @@ namespace Mint.Tests
         {
         }
 
-        static string WithoutItems()
-        {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            ((JArray)data["Products"]).Where(p => (int)p["ProductType"] == 2).ToList().ForEach(p => p.Remove());
-            var path = Path.Combine(Path.GetTempPath(), "mint-no-items.json");
-            File.WriteAllText(path, data.ToString());
-            return path;
-        }
+        static string WithoutItems() => ChangedData("mint-no-items.json", data =>
+            ((JArray)data["Products"]).Where(p => (int)p["ProductType"] == 2).ToList().ForEach(p => p.Remove()));
 
         [Fact]
         public void WithNoExtrasTheDayStepGoesToThePreviewAndBooksTheDateAndTotal()

@@ -32,11 +32,20 @@ namespace Mint.Tests
 
         protected PhoneTest(string dataFile = "data.json")
         {
-            Server = MintApi.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, Path.Combine(AppContext.BaseDirectory, dataFile));
-            Server.StartAsync().Wait();
+            Server = StartApi(dataFile);
         }
 
-        protected string ApiUrl => Server.Urls.First() + "/api/";
+        /// <summary>Starts MintApi on 127.0.0.1 with the seed data file, fresh.</summary>
+        protected static WebApplication StartApi(string dataFile)
+        {
+            var api = MintApi.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, Path.Combine(AppContext.BaseDirectory, dataFile));
+            api.StartAsync().Wait();
+            return api;
+        }
+
+        protected static string UrlOf(WebApplication api) => api.Urls.First() + "/api/";
+
+        protected string ApiUrl => UrlOf(Server);
 
         /// <summary>Starts the app as the phone does, a new process but for the data folder.</summary>
         protected void StartPhone(string apiUrl = null)
