@@ -1682,7 +1682,7 @@ namespace Mint.ViewModel
                     },
                     UserId = App.CurrentUser.UserId
                 };
-                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, "CarInfo/getcarlistbyuser", async response =>
+                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, HostServices.CARLIST, async response =>
                 {
                     try
                     {
@@ -1806,7 +1806,7 @@ namespace Mint.ViewModel
                         IsActive = true,
                         UserId = App.CurrentUser.UserId
                     };
-                    ServiceCaller.CallHostService<CarAddRequest, CarAddResposne>(request, "CarInfo/addcarinfo", response =>
+                    ServiceCaller.CallHostService<CarAddRequest, CarAddResposne>(request, HostServices.ADDCARINFO, response =>
                     {
                         try
                         {
@@ -2168,7 +2168,7 @@ namespace Mint.ViewModel
                         AppointmentDate = Convert.ToDateTime(this.SelectedDate.Value).ToString("yyyy-MM-dd")
                     };
                     ServiceCaller.CallHostService<AppointmentSlotRequest, AppointmentSlotClassResposne>(searchRequest,
-                        "Appointment/getservicelocationtimeslots", async response =>
+                        HostServices.APPOINTMENTSLOT, async response =>
                         {
                             try
                             {
@@ -2351,7 +2351,7 @@ namespace Mint.ViewModel
             }
 
             ServiceCaller.CallHostService<AppointmentSaveRequest, AppointmentSaveResponse>(searchRequest,
-                "Appointment", response =>
+                HostServices.BOOKAPPOINTMENT, response =>
                 {
                     try
                     {
@@ -2504,7 +2504,7 @@ namespace Mint.ViewModel
             }
 
             ServiceCaller.CallHostService<EditApointmentRequest, AppointmentSaveResponse>(searchRequest,
-                "Appointment/updateappointment", response =>
+                HostServices.APPOINTMENT_UPDATE, response =>
                 {
                     try
                     {
@@ -2621,7 +2621,7 @@ namespace Mint.ViewModel
             try
             {
 
-                ServiceCaller.CallHostGetService<DebugSettings>("Me/getdebuginfo",
+                ServiceCaller.CallHostGetService<DebugSettings>(HostServices.DEBUG_PAGE,
                     response =>
                     {
                         try

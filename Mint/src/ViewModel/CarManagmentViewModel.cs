@@ -208,7 +208,7 @@ namespace Mint.ViewModel
                     },
                     UserId = App.CurrentUser.UserId
                 };
-                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, "CarInfo/getcarlistbyuser", (response) =>
+                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, HostServices.CARLIST, (response) =>
                 {
                     try
                     {
@@ -261,7 +261,7 @@ namespace Mint.ViewModel
                 // A second tap while another call is running is ignored.
                 if (IsBusy) return;
                 IsBusy = true;
-                ServiceCaller.CallHostService<CarDeleteRequest, ResponseBaseClass>(request, "CarInfo/deletecarinfo", (response) =>
+                ServiceCaller.CallHostService<CarDeleteRequest, ResponseBaseClass>(request, HostServices.DELETE_CAR, (response) =>
                 {
                     try
                     {
@@ -315,7 +315,7 @@ namespace Mint.ViewModel
                 };
 
                 IsBusy = true;
-                ServiceCaller.CallHostService<CarDeleteRequest, ResponseBaseClass>(request, "CarInfo/updatecarinfo", (response) =>
+                ServiceCaller.CallHostService<CarDeleteRequest, ResponseBaseClass>(request, HostServices.UPDATE_CAR, (response) =>
                 {
                     try
                     {

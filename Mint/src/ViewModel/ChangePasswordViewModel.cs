@@ -162,7 +162,7 @@ namespace Mint.ViewModel
                     UserId = App.CurrentUser.UserId
                 };
 
-                ServiceCaller.CallHostService<ChangePasswordRequest, ResponseBaseClass>(model, "AppUser/resetpassword", (response) =>
+                ServiceCaller.CallHostService<ChangePasswordRequest, ResponseBaseClass>(model, HostServices.RESETPASSWORD, (response) =>
                 {
                     try
                     {

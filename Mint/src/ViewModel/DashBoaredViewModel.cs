@@ -137,7 +137,7 @@ namespace Mint.ViewModel
             // Cleared before the request so stale cards vanish while the new list loads.
             PackageList = new ObservableCollection<ProductClass>();
 
-            ServiceCaller.CallHostService<ProductModel, ProductResposne>(request, "Product/getproductlist", (response) =>
+            ServiceCaller.CallHostService<ProductModel, ProductResposne>(request, HostServices.PRODUCTINFO, (response) =>
             {
                 try
                 {
@@ -214,7 +214,7 @@ namespace Mint.ViewModel
                     PageSize = 20
                 }
             };
-            ServiceCaller.CallHostService<ProductModel, ServiceLocationResposne>(request, "Appointment/getservicelocations", (response) =>
+            ServiceCaller.CallHostService<ProductModel, ServiceLocationResposne>(request, HostServices.APPOINTMENT_LOCATION, (response) =>
             {
                 try
                 {
@@ -237,7 +237,7 @@ namespace Mint.ViewModel
             {
                 // GET call with no body; on failure App.AppointmentSlotConfigurations keeps
                 // whatever value it had before.
-                ServiceCaller.CallHostGetService<AppointmentSlotConfigurationResponse>("Appointment/getserviceavailabilityconfigs", (response) =>
+                ServiceCaller.CallHostGetService<AppointmentSlotConfigurationResponse>(HostServices.APPOINTMENT_CONFIGURATION, (response) =>
                 {
                     try
                     {

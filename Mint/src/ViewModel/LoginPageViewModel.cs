@@ -1,3 +1,4 @@
+using Mint.Common;
 using Mint.Model;
 using Mint.View;
 using System;
@@ -305,7 +306,7 @@ namespace Mint.ViewModel
                         Password = Password,
                         PhoneConfirmed = false
                     };
-                    ServiceCaller.CallHostService(request, "AppUser/register", (ResponseBaseClass response) =>
+                    ServiceCaller.CallHostService(request, HostServices.REGISTER_USER, (ResponseBaseClass response) =>
                     {
                         try
                         {
@@ -364,7 +365,7 @@ namespace Mint.ViewModel
                     EmailConfirmCode = EmailCode
                    
                 };
-                ServiceCaller.CallHostService(request, "AppUser/verifyemailotp", (ResponseBaseClass response) =>
+                ServiceCaller.CallHostService(request, HostServices.VERFIED_OTP, (ResponseBaseClass response) =>
                 {
                     try
                     {
@@ -433,7 +434,7 @@ namespace Mint.ViewModel
                     Email = Email,
                     Password = Password
                 };
-                ServiceCaller.CallHostService(request, "AppUser/authenticate", (LoginResponse response) =>
+                ServiceCaller.CallHostService(request, HostServices.LOGIN, (LoginResponse response) =>
                 {
                     try
                     {
@@ -499,7 +500,7 @@ namespace Mint.ViewModel
                 DeviceType = DeviceInfo.DeviceType.ToString(),
                 UserId = App.CurrentUser.UserId
             };
-            ServiceCaller.CallHostService(request, "AppUser/registeruserdeviceinfo", (ResponseBaseClass response) =>
+            ServiceCaller.CallHostService(request, HostServices.DEVICEREGISTER, (ResponseBaseClass response) =>
             {
                 try
                 {
@@ -541,7 +542,7 @@ namespace Mint.ViewModel
                     {
                         Email = Email
                     };
-                    ServiceCaller.CallHostService(request, "AppUser/resetpassword", (ResponseBaseClass response) =>
+                    ServiceCaller.CallHostService(request, HostServices.RESETPASSWORD, (ResponseBaseClass response) =>
                     {
                         try
                         {
@@ -605,7 +606,7 @@ namespace Mint.ViewModel
                         Recoverycode = RecoveryCode,
                         Password = Password
                     };
-                    ServiceCaller.CallHostService(request, "AppUser/resetpasswordwithrecoverycode", (ResponseBaseClass response) =>
+                    ServiceCaller.CallHostService(request, HostServices.RESETPASSWORDWITHCODE, (ResponseBaseClass response) =>
                     {
                         try
                         {
@@ -660,7 +661,7 @@ namespace Mint.ViewModel
                     Email = Email,
                     UserName = Email
                 };
-                ServiceCaller.CallHostService(request, "AppUser/sendemailotptouser", (ResponseBaseClass response) =>
+                ServiceCaller.CallHostService(request, HostServices.SEND_EMAIL_OTP, (ResponseBaseClass response) =>
                 {
                     try
                     {

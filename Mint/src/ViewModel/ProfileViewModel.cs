@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using Mint.Common;
 using Mint.Model;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -399,7 +400,7 @@ namespace Mint.ViewModel
                     UserId = App.CurrentUser.UserId,
 
                 };
-                ServiceCaller.CallHostService<ChangePasswordRequest, ResponseBaseClass>(req, "AppUser/changepassword", response =>
+                ServiceCaller.CallHostService<ChangePasswordRequest, ResponseBaseClass>(req, HostServices.CHANGEPASSWORD, response =>
                 {
                     try
                     {
@@ -462,7 +463,7 @@ namespace Mint.ViewModel
                         Phone = PhoneNumber,
                         UserId = App.CurrentUser.UserId,
                     };
-                    ServiceCaller.CallHostService<UpdateProfile, ResponseBaseClass>(req, "AppUser/updateprofile", response =>
+                    ServiceCaller.CallHostService<UpdateProfile, ResponseBaseClass>(req, HostServices.UPDATE_PROFILE, response =>
                     {
                         try
                         {
@@ -513,7 +514,7 @@ namespace Mint.ViewModel
                         Phone = PhoneNumber,
                         UserId = App.CurrentUser.UserId,
                     };
-                    await ServiceCaller.CallHostService<UpdateProfile, ResponseBaseClass>(req, "AppUser/deleteaccount", response =>
+                    await ServiceCaller.CallHostService<UpdateProfile, ResponseBaseClass>(req, HostServices.DELETE_PROFILE, response =>
                     {
                         try
                         {

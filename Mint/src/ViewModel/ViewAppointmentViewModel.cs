@@ -403,7 +403,7 @@ namespace Mint.ViewModel
             // The list is cleared before the call, so the page shows empty until the response
             // arrives. On failure it stays empty.
             AppointmentList = new ObservableCollection<AppointmentViewList>();
-            ServiceCaller.CallHostService<AppointmentListRequest, AppointmentListResposne>(request, "Appointment/getappoinementsbyuserid", (response) =>
+            ServiceCaller.CallHostService<AppointmentListRequest, AppointmentListResposne>(request, HostServices.APPOINTMENT_LIST, (response) =>
             {
                 try
                 {
@@ -484,7 +484,7 @@ namespace Mint.ViewModel
                 };
 
 
-                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, "CarInfo/getcarlistbyuser", (response) =>
+                ServiceCaller.CallHostService<CarListRequest, CarListReposne>(request, HostServices.CARLIST, (response) =>
                 {
 
                     try
@@ -555,7 +555,7 @@ namespace Mint.ViewModel
                     CountryShortCode = "+1",
                 };
 
-                ServiceCaller.CallHostService<AppointmentSaveRequest, AppointmentSaveResponse>(appointmentSaveRes, "Appointment/cancelappointment", (response) =>
+                ServiceCaller.CallHostService<AppointmentSaveRequest, AppointmentSaveResponse>(appointmentSaveRes, HostServices.APPOINTMENT_CANCEL, (response) =>
                 {
                     try
                     {
