@@ -2288,7 +2288,7 @@ namespace Mint.ViewModel
             searchRequest.Longitude = location == null ?
                 string.Empty : location?.Longitude.ToString();
 
-            searchRequest.AppointmentStatus = 1;
+            searchRequest.AppointmentStatus = (int)HostServices.AppointmentStatus.Booked;
             searchRequest.AppointmentProducts = new List<AppointmentProduct>
             {
                 new AppointmentProduct
@@ -2434,7 +2434,7 @@ namespace Mint.ViewModel
                 phoneNumber = this.PhoneNumber,
                 postalCode = this.ZipCode,
                 userId = App.CurrentUser.UserId,
-                appointmentStatus = 1,
+                appointmentStatus = (int)HostServices.AppointmentStatus.Booked,
                 emailAddress = this.Email,
 
                 appointmentDate = Convert.ToDateTime(this.FinalDateTimeDispaly),

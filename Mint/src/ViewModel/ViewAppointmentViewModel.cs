@@ -417,16 +417,16 @@ namespace Mint.ViewModel
                                 // Status codes used here: 1 is booked (the only status with action
                                 // buttons), 2 is cancelled, and 3 is completed. Other values get
                                 // no Status text.
-                                if (item.AppointmentStatus == 1)
+                                if (item.AppointmentStatus == (int)HostServices.AppointmentStatus.Booked)
                                 {
                                     item.Status = "Booked";
                                     item.IsVisibalButton = true;
                                 }
-                                else if (item.AppointmentStatus == 2)
+                                else if (item.AppointmentStatus == (int)HostServices.AppointmentStatus.Cancelled)
                                 {
                                     item.Status = "Cancle";
                                 }
-                                else if (item.AppointmentStatus == 3)
+                                else if (item.AppointmentStatus == (int)HostServices.AppointmentStatus.Completed)
                                 {
                                     item.Status = "Completed";
                                 }
@@ -438,7 +438,7 @@ namespace Mint.ViewModel
                                 item.CarInfo = carList?.FirstOrDefault(x => x.Id == item.CarInfoId);
                                 // Cancelled appointments (2) and unknown codes are hidden from the
                                 // list.
-                                if (item.AppointmentStatus == 1 || item.AppointmentStatus == 3)
+                                if (item.AppointmentStatus == (int)HostServices.AppointmentStatus.Booked || item.AppointmentStatus == (int)HostServices.AppointmentStatus.Completed)
                                 {
                                     appoimentList.Add(item);
                                 }
