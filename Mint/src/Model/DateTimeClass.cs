@@ -19,9 +19,9 @@ namespace Mint.Model
         private bool _selectedTime;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged([CallerMemberName] string propertyValue = "")
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyValue)); ;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)); ;
         }
 
         public bool SelectedTime

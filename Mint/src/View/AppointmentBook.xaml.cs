@@ -41,20 +41,20 @@ namespace Mint.View
                 // The sender is cast to Button even though this is wired as a tap handler. Any
                 // other sender type throws into the catch, which shows the error.
                 var button = (Button)sender;
-                CalendarPageViewModel mimeType = (CalendarPageViewModel)button.BindingContext;
+                CalendarPageViewModel calendarViewModel = (CalendarPageViewModel)button.BindingContext;
 
                 // The hour is 0 when none is picked.
-                int hr = mimeType.HourSelected != null && !string.IsNullOrEmpty(mimeType.HourSelected.TimeString) ? Convert.ToInt32(mimeType.HourSelected.TimeString) : 0;
+                int hr = calendarViewModel.HourSelected != null && !string.IsNullOrEmpty(calendarViewModel.HourSelected.TimeString) ? Convert.ToInt32(calendarViewModel.HourSelected.TimeString) : 0;
 
                 if (App.IsTwelveTimeFormat)
                 {
                     // In twelve-hour mode, PM adds 12 except at 12 itself. For example, 3 PM gives
                     // 15, and 12 PM stays 12. 12 AM is midnight, 0.
-                    if (mimeType.AMPMSelecte.TimeString == "PM" && hr < 12)
+                    if (calendarViewModel.AMPMSelecte.TimeString == "PM" && hr < 12)
                     {
                         hr = 12 + hr;
                     }
-                    else if (mimeType.AMPMSelecte.TimeString == "AM" && hr == 12)
+                    else if (calendarViewModel.AMPMSelecte.TimeString == "AM" && hr == 12)
                     {
                         hr = 0;
                     }
@@ -62,8 +62,8 @@ namespace Mint.View
                 }
 
 
-                var time = new TimeSpan(hr, mimeType.MinuteSelecte != null && !string.IsNullOrEmpty(mimeType.MinuteSelecte.TimeString) ? Convert.ToInt32(mimeType.MinuteSelecte.TimeString) : 0, 0);
-                var selectedDate = Convert.ToDateTime(mimeType.SelectedDate).Date;
+                var time = new TimeSpan(hr, calendarViewModel.MinuteSelecte != null && !string.IsNullOrEmpty(calendarViewModel.MinuteSelecte.TimeString) ? Convert.ToInt32(calendarViewModel.MinuteSelecte.TimeString) : 0, 0);
+                var selectedDate = Convert.ToDateTime(calendarViewModel.SelectedDate).Date;
 
                 // The page closes through the cancel handler, so both paths end the same way.
                 TapGestureRecognizer_Tapped_ForCancelDate(sender, null);

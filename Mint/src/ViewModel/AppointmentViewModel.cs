@@ -104,7 +104,7 @@ namespace Mint.ViewModel
                     // In edit mode the centre is seeded from the appointment's postal code. This
                     // lets slot loading work for the existing date before the address step runs
                     // again.
-                    selectedTimeSlotClass = new ServiceCentreLocation { ServiceLocationPostalCode = appointmentViewList.PostalCode };
+                    selectedServiceCentre = new ServiceCentreLocation { ServiceLocationPostalCode = appointmentViewList.PostalCode };
                     // Assigning SelectedDate triggers LoadAppointmentslot through the setter, so
                     // the centre above must be set first.
                     this.SelectedDate = appointmentViewList.AppointmentDate;
@@ -1319,13 +1319,13 @@ namespace Mint.ViewModel
                                    // A missing SelectedTimeSlot throws here. The empty catch then
                                    // leaves the preview panel shown, because the flags were
                                    // already set above.
-                                   string[] dataSTring = SelectedTimeSlot.TimeSlot.Split(':');
+                                   string[] timeParts = SelectedTimeSlot.TimeSlot.Split(':');
                                    var dateSelect = Convert.ToDateTime(this.SelectedDate);
                                    // The slot text is split on ':' and AM/PM is removed from the
                                    // minutes part. For "10:30 AM" this gives hours 10 and minutes
                                    // 30. The hours part is used as written, with no AM/PM
                                    // adjustment.
-                                   TimeSpan time = new TimeSpan(Convert.ToInt32(dataSTring[0]), Convert.ToInt32(dataSTring[1].ToUpper().Replace("AM", string.Empty).Replace("PM", string.Empty).Trim()), 0);
+                                   TimeSpan time = new TimeSpan(Convert.ToInt32(timeParts[0]), Convert.ToInt32(timeParts[1].ToUpper().Replace("AM", string.Empty).Replace("PM", string.Empty).Trim()), 0);
                                    this.FinalDateTime = new DateTime(this.SelectedDate?.Year ?? 0, this.SelectedDate?.Month ?? 0, this.SelectedDate?.Day ?? 0, 0, 0, 0);
                                    this.FinalDateTime = this.FinalDateTime.Add(time);
                                    // This string is later parsed back with Convert.ToDateTime to
@@ -1965,10 +1965,10 @@ namespace Mint.ViewModel
                     var location = locations?.FirstOrDefault();
                     // An exact postal-code match with a known centre skips the nearest-centre
                     // search and goes straight to the coverage check in the else branch.
-                    var timeSlotClass = App.ServiceLocation.FirstOrDefault(x => x.ServiceLocationPostalCode == ZipCode);
-                    if (timeSlotClass == null)
+                    var serviceCentre = App.ServiceLocation.FirstOrDefault(x => x.ServiceLocationPostalCode == ZipCode);
+                    if (serviceCentre == null)
                     {
-                        List<ServiceCentreLocation> timeslotNear = new List<ServiceCentreLocation>();
+                        List<ServiceCentreLocation> centresNear = new List<ServiceCentreLocation>();
                         foreach (var item in App.ServiceLocation)
                         {
                             var centreLocation = await Geocoding.GetLocationsAsync(item.ServiceLocationCity + " - " + item.ServiceLocationPostalCode);
@@ -1990,7 +1990,7 @@ namespace Mint.ViewModel
                                 {
                                     item.IsApproved = true;
                                     
-                                    timeSlotClass = item;
+                                    serviceCentre = item;
                                     this.Progress = "70%";
                                     this.BoxViewFirstColor = "#3c4442";
 
@@ -2000,34 +2000,34 @@ namespace Mint.ViewModel
                                     IsAddVehicalePanel = false;
                                     IsPersonalInfromationPanel = false;
                                     IsServicesDatePicker = true;
-                                    selectedTimeSlotClass = timeSlotClass;
+                                    selectedServiceCentre = serviceCentre;
                                 }
 
                                 item.Distance = distance;
-                                timeslotNear.Add(item);
+                                centresNear.Add(item);
                             }
                         }
                         await Task.Delay(20);
-                        if (timeslotNear != null)
+                        if (centresNear != null)
                         {
                             // Min throws on an empty list, which happens when no centre could be
                             // geocoded. The outer catch then shows the exception message.
-                            double lowestlocation = timeslotNear.Min(y => y.Distance);
+                            double lowestDistance = centresNear.Min(y => y.Distance);
                             // This is the nearest centre of all, approved or not. It is used only
                             // to name the closest location in the "not available" alert.
-                            var timeslotNear1 = timeslotNear.FirstOrDefault(x => x.Distance == lowestlocation);
+                            var nearestCentre = centresNear.FirstOrDefault(x => x.Distance == lowestDistance);
 
                             bool approvedLoaded = false;
-                            if (timeslotNear != null && timeslotNear.Count > 0)
+                            if (centresNear != null && centresNear.Count > 0)
                             {
-                                var timeslotNearApproved = timeslotNear.FirstOrDefault(x => x.IsApproved);
-                                if (timeslotNearApproved != null)
+                                var approvedCentre = centresNear.FirstOrDefault(x => x.IsApproved);
+                                if (approvedCentre != null)
                                 {
                                     // The nearest of the centres that cover the customer is taken,
                                     // even when a nearer one does not cover them.
-                                    var timeslotNear12 = timeslotNear.Where(x => x.IsApproved).OrderBy(x => x.Distance).First();
+                                    var nearestApprovedCentre = centresNear.Where(x => x.IsApproved).OrderBy(x => x.Distance).First();
 
-                                    timeSlotClass=  selectedTimeSlotClass = timeslotNear12;
+                                    serviceCentre = selectedServiceCentre = nearestApprovedCentre;
                                     this.LoadAppointmentslot();
                                     approvedLoaded = true;
                                 }
@@ -2037,16 +2037,16 @@ namespace Mint.ViewModel
                             // block still clears IsBusy.
                             if (!approvedLoaded)
                             {
-                                await Application.Current.MainPage.DisplayAlert("Alert", $"Service is not available in above address. Nearest Service Location {timeslotNear1.ServiceLocationCity}, is {Math.Round(timeslotNear1.Distance, 2)} MILES away.", "ok");
+                                await Application.Current.MainPage.DisplayAlert("Alert", $"Service is not available in above address. Nearest Service Location {nearestCentre.ServiceLocationCity}, is {Math.Round(nearestCentre.Distance, 2)} MILES away.", "ok");
 
                                 return;
                             }
 
                         }
 
-                        // selectedTimeSlotClass may already be set from an edited appointment's
+                        // selectedServiceCentre may already be set from an edited appointment's
                         // postal code. In that case this fallback does not run.
-                        if (selectedTimeSlotClass == null)
+                        if (selectedServiceCentre == null)
                         {
                             this.Progress = "70%";
                             this.BoxViewFirstColor = "#3c4442";
@@ -2057,7 +2057,7 @@ namespace Mint.ViewModel
                             IsAddVehicalePanel = false;
                             IsPersonalInfromationPanel = false;
                             IsServicesDatePicker = true;
-                            selectedTimeSlotClass = timeSlotClass;
+                            selectedServiceCentre = serviceCentre;
                             await Application.Current.MainPage.DisplayAlert("Alert", $"Service Centre pickup option not supported in you area,Please check Address", "ok");
                         }
                     }
@@ -2068,7 +2068,7 @@ namespace Mint.ViewModel
                                       (string.IsNullOrEmpty(City) ? string.Empty : City + ",") + (string.IsNullOrEmpty(State) ? string.Empty : State + ",") +
                                       "-" + ZipCode;
 
-                        var centreLocation = await Geocoding.GetLocationsAsync(timeSlotClass.ServiceLocationCity + " - " + timeSlotClass.ServiceLocationPostalCode);
+                        var centreLocation = await Geocoding.GetLocationsAsync(serviceCentre.ServiceLocationCity + " - " + serviceCentre.ServiceLocationPostalCode);
 
                         Location centerLcationData = centreLocation?.FirstOrDefault();
                         // When either geocode fails, no alert is shown and the screen stays on the
@@ -2079,7 +2079,7 @@ namespace Mint.ViewModel
 
                             // In this branch the distance uses the geocoded centre coordinates,
                             // unlike the nearest-centre search, which uses the stored ones.
-                            if (distance < timeSlotClass.DistanceCoverage)
+                            if (distance < serviceCentre.DistanceCoverage)
                             {
                                 this.Progress = "70%";
                                 this.BoxViewFirstColor = "#3c4442";
@@ -2090,7 +2090,7 @@ namespace Mint.ViewModel
                                 IsAddVehicalePanel = false;
                                 IsPersonalInfromationPanel = false;
                                 IsServicesDatePicker = true;
-                                selectedTimeSlotClass = timeSlotClass;
+                                selectedServiceCentre = serviceCentre;
                                 this.LoadAppointmentslot();
                             }
                             else
@@ -2153,7 +2153,7 @@ namespace Mint.ViewModel
             {
                 // Without a chosen service centre no slots are requested. This happens, for
                 // example, before the address step has been passed on a new booking.
-                if (this.selectedTimeSlotClass != null)
+                if (this.selectedServiceCentre != null)
                 {
                     IsBusy = true;
                     var searchRequest = new AppointmentSlotRequest
@@ -2163,7 +2163,7 @@ namespace Mint.ViewModel
                             CurrentPage = 0,
                             PageSize = 20,
                         },
-                        PostalCode = this.selectedTimeSlotClass?.ServiceLocationPostalCode,
+                        PostalCode = this.selectedServiceCentre?.ServiceLocationPostalCode,
                         DistanceCoverage = 0,
                         AppointmentDate = Convert.ToDateTime(this.SelectedDate.Value).ToString("yyyy-MM-dd")
                     };
@@ -2211,16 +2211,16 @@ namespace Mint.ViewModel
                                             item.Where(x => x.IsEnabled);
                                         if (checkItem.Any())
                                         {
-                                            var get = checkItem.FirstOrDefault();
-                                            get.TimeSlotDispalyName = get.TimeSlot;
-                                            this.TimeslotList.Add(get);
+                                            var slot = checkItem.FirstOrDefault();
+                                            slot.TimeSlotDispalyName = slot.TimeSlot;
+                                            this.TimeslotList.Add(slot);
 
                                         }
                                         else
                                         {
-                                            var get = item.FirstOrDefault(x => x.IsEnabled == false);
-                                            get.TimeSlotDispalyName = get.TimeSlot;
-                                            this.TimeslotList.Add(get);
+                                            var slot = item.FirstOrDefault(x => x.IsEnabled == false);
+                                            slot.TimeSlotDispalyName = slot.TimeSlot;
+                                            this.TimeslotList.Add(slot);
                                         }
                                     }
                                 }
@@ -2323,11 +2323,11 @@ namespace Mint.ViewModel
             // stays.
             if (this.AllTimeslotList != null && this.SelectedTimeSlot!=null)
             {
-                var ss = this.AllTimeslotList.FirstOrDefault(x => x.TimeSlot == this.SelectedTimeSlot.TimeSlot && x.IsEnabled);
-                if (ss != null)
+                var enabledSlot = this.AllTimeslotList.FirstOrDefault(x => x.TimeSlot == this.SelectedTimeSlot.TimeSlot && x.IsEnabled);
+                if (enabledSlot != null)
                 {
-                    this.SelectedTimeSlot = ss;
-                    searchRequest.ServiceLocationTimeSlotId = ss.ServiceLocationTimeSlotId;
+                    this.SelectedTimeSlot = enabledSlot;
+                    searchRequest.ServiceLocationTimeSlotId = enabledSlot.ServiceLocationTimeSlotId;
                 }
             }
             if (this.SelectedPackageList != null && this.SelectedPackageList.Count > 0)
@@ -2417,7 +2417,7 @@ namespace Mint.ViewModel
             }
             // The product id for the package line comes from the original ServiceItem, not from
             // SelectedPackage. Name, amount and type come from the current package.
-            var getDeatilsbyApiveLIst = selectedappointmentView.AppointmentProducts
+            var servicingProduct = selectedappointmentView.AppointmentProducts
                     .FirstOrDefault(x => x.ProductType == HostServices.ProductType.ServiceItem);
 
             var searchRequest = new EditApointmentRequest
@@ -2467,8 +2467,8 @@ namespace Mint.ViewModel
                     totalAmount =totalAmount,
                     appointmentId =selectedappointmentView.Id,
                     discount = SelectedPackage.DiscountAmount,
-                    id = getDeatilsbyApiveLIst.ProductId,
-                    productId = Convert.ToInt32(getDeatilsbyApiveLIst.ProductId),
+                    id = servicingProduct.ProductId,
+                    productId = Convert.ToInt32(servicingProduct.ProductId),
                     name = SelectedPackage.Name,
                     productType = (byte)SelectedPackage.ProductType
                 }
@@ -2476,11 +2476,11 @@ namespace Mint.ViewModel
 
             if (this.AllTimeslotList != null && this.SelectedTimeSlot != null)
             {
-                var ss = this.AllTimeslotList.FirstOrDefault(x => x.TimeSlot == this.SelectedTimeSlot.TimeSlot && x.IsEnabled);
-                if (ss != null)
+                var enabledSlot = this.AllTimeslotList.FirstOrDefault(x => x.TimeSlot == this.SelectedTimeSlot.TimeSlot && x.IsEnabled);
+                if (enabledSlot != null)
                 {
-                    this.SelectedTimeSlot = ss;
-                    searchRequest.serviceLocationTimeSlotId = ss.ServiceLocationTimeSlotId;
+                    this.SelectedTimeSlot = enabledSlot;
+                    searchRequest.serviceLocationTimeSlotId = enabledSlot.ServiceLocationTimeSlotId;
                 }
             }
             if (this.SelectedPackageList != null && this.SelectedPackageList.Count > 0) 
@@ -2675,10 +2675,9 @@ namespace Mint.ViewModel
         public static DateTime? AppointmentCalednerDate { get; set; }
 
         /// <summary>
-        /// Despite its name, this holds the chosen service centre whose postal code is used for
-        /// slot requests.
+        /// The chosen service centre, whose postal code is used for slot requests.
         /// </summary>
-        private ServiceCentreLocation selectedTimeSlotClass;
+        private ServiceCentreLocation selectedServiceCentre;
 
         #endregion
     }

@@ -742,17 +742,17 @@ namespace Mint.ViewModel
                         for (int day = 1; day <= days; day++)
                         {
                             var date = new DateTime(year, mont, day);
-                            var date0 = new CalendarModel();
-                            date0.Date = date;
-                            date0.Year = year;
-                            date0.Month = mont;
-                            date0.DateInNumber = day;
-                            date0.DateInNumberStr = day.ToString() ?? "";
+                            var calendarDay = new CalendarModel();
+                            calendarDay.Date = date;
+                            calendarDay.Year = year;
+                            calendarDay.Month = mont;
+                            calendarDay.DateInNumber = day;
+                            calendarDay.DateInNumberStr = day.ToString() ?? "";
                             // The invariant culture's names match the grid's column headers in
                             // any device language.
-                            date0.DayName = date.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
-                            date0.HolidayDate = IsHolidayDate(date0);
-                            MonthList.Add(date0);
+                            calendarDay.DayName = date.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
+                            calendarDay.HolidayDate = IsHolidayDate(calendarDay);
+                            MonthList.Add(calendarDay);
 
                         }
                         _staticCalendarList.AddRange(MonthList);
@@ -1066,9 +1066,9 @@ namespace Mint.ViewModel
         /// <summary>
         /// CallerMemberName fills in the calling property's name when no name is passed.
         /// </summary>
-        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyValue = "")
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyValue));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
