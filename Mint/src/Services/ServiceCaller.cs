@@ -58,7 +58,7 @@ namespace Mint.Services
         /// </summary>
         public async Task CallHostService<TRequest, TResponse>(TRequest request, string methodName, Action<TResponse> callback)
         {
-            TResponse jsonResponse = default(TResponse); ;
+            TResponse jsonResponse = default(TResponse);
             // The body is sent with media type text/json and indented formatting.
             var httpContent = new StringContent(JsonConvert.SerializeObject(request, Formatting.Indented,
                         new JsonSerializerSettings
@@ -184,7 +184,7 @@ namespace Mint.Services
         {
             try
             {
-                TResponse jsonResponse = default(TResponse); ;
+                TResponse jsonResponse = default(TResponse);
 
                 // This client has no gzip decompression, unlike the POST and PUT paths.
                 HttpClient client = new HttpClient();
@@ -247,7 +247,7 @@ namespace Mint.Services
         public async Task CallHostPutService<TRequest, TResponse>(TRequest request, string methodName, bool isputMethod, Action<TResponse> callback)
         {
 
-            TResponse jsonResponse = default(TResponse); ;
+            TResponse jsonResponse = default(TResponse);
             var httpContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "text/json");
 
             HttpClientHandler handler = new HttpClientHandler() { AutomaticDecompression = System.Net.DecompressionMethods.GZip };

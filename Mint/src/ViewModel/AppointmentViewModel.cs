@@ -140,7 +140,7 @@ namespace Mint.ViewModel
                 this.SelectedPackage = productClass;
                 // Only products of type Item are offered as extras. The service package itself
                 // comes from SelectedPackage.
-                this.PackageList = App.PackageList?.Where(x => x.ProductType == HostServices.ProductType.Item)?.ToObservableCollection(); ;
+                this.PackageList = App.PackageList?.Where(x => x.ProductType == HostServices.ProductType.Item)?.ToObservableCollection();
                 // The extras start ticked as they are in the appointment being edited, and unticked
                 // for a new booking.
                 PackageList?.ToList().ForEach(x => x.IsSelected = SelectedPackageList?.Any(s => s.Id == x.Id) == true);
@@ -1320,7 +1320,6 @@ namespace Mint.ViewModel
                                    // leaves the preview panel shown, because the flags were
                                    // already set above.
                                    string[] timeParts = SelectedTimeSlot.TimeSlot.Split(':');
-                                   var dateSelect = Convert.ToDateTime(this.SelectedDate);
                                    // The slot text is split on ':' and AM/PM is removed from the
                                    // minutes part. For "10:30 AM" this gives hours 10 and minutes
                                    // 30. The hours part is used as written, with no AM/PM
@@ -1690,8 +1689,7 @@ namespace Mint.ViewModel
                         {
                             if (response.data != null)
                             {
-                                var dataList = response.data;
-                                this.CarList = dataList.ToObservableCollection();
+                                this.CarList = response.data.ToObservableCollection();
                                 if (this.CarList != null && this.CarList.Count > 0)
                                 {
                                     // A single car is selected automatically and shown alone. With
@@ -2064,9 +2062,6 @@ namespace Mint.ViewModel
                     else
                     {
                         this.TimeslotList = new ObservableCollection<TimeSlotClass>();
-                        string addres1 = (string.IsNullOrEmpty(Address) ? string.Empty : Address + ",") +
-                                      (string.IsNullOrEmpty(City) ? string.Empty : City + ",") + (string.IsNullOrEmpty(State) ? string.Empty : State + ",") +
-                                      "-" + ZipCode;
 
                         var centreLocation = await Geocoding.GetLocationsAsync(serviceCentre.ServiceLocationCity + " - " + serviceCentre.ServiceLocationPostalCode);
 
@@ -2104,7 +2099,7 @@ namespace Mint.ViewModel
                 }
                 catch (Exception e)
                 {
-                    await Application.Current.MainPage.DisplayAlert("Alert", e.Message.ToString(), "ok");
+                    await Application.Current.MainPage.DisplayAlert("Alert", e.Message, "ok");
                     IsBusy = false;
                 }
                 finally
@@ -2165,7 +2160,7 @@ namespace Mint.ViewModel
                         },
                         PostalCode = this.selectedServiceCentre?.ServiceLocationPostalCode,
                         DistanceCoverage = 0,
-                        AppointmentDate = Convert.ToDateTime(this.SelectedDate.Value).ToString("yyyy-MM-dd")
+                        AppointmentDate = this.SelectedDate.Value.ToString("yyyy-MM-dd")
                     };
                     ServiceCaller.CallHostService<AppointmentSlotRequest, AppointmentSlotClassResposne>(searchRequest,
                         HostServices.APPOINTMENTSLOT, async response =>
@@ -2468,7 +2463,7 @@ namespace Mint.ViewModel
                     appointmentId =selectedappointmentView.Id,
                     discount = SelectedPackage.DiscountAmount,
                     id = servicingProduct.ProductId,
-                    productId = Convert.ToInt32(servicingProduct.ProductId),
+                    productId = servicingProduct.ProductId,
                     name = SelectedPackage.Name,
                     productType = (byte)SelectedPackage.ProductType
                 }

@@ -418,8 +418,8 @@ namespace Mint.ViewModel
 
                 // Converts the ascending index into the descending YearList index. With 131 years,
                 // the first entry at dummy index 0 maps to wheel index 130.
-                SelectedYearItemsIndex = new List<int>() { Convert.ToInt32
-                        (dummyYearList.Count-1 - dummyYearList.FindIndex(x => x.TimeString == _selectedDate.Year.ToString())) };
+                SelectedYearItemsIndex = new List<int>() {
+                        dummyYearList.Count-1 - dummyYearList.FindIndex(x => x.TimeString == _selectedDate.Year.ToString()) };
                 // The task is not awaited, so the grid fills after the constructor returns. Errors
                 // inside it are shown by BindDatesAsync itself.
                 _ = BindDatesAsync(_selectedDate.Year, _selectedDate.Month, _selectedDate.ToString("MMM"), _selectedDate);
@@ -488,7 +488,7 @@ namespace Mint.ViewModel
                     {
                         // The AM/PM selection is set only in 12-hour mode, after the hour and
                         // minute, so the label built next includes all three parts.
-                        selectedAMPMItemsIndex = selectedAMPMItemsIndex =
+                        selectedAMPMItemsIndex =
                          new List<int>() { _selectedDate.ToString("tt").ToUpper() == "AM" ? 0 : 1 };
                         AMPMSelecte = AmPmList.FirstOrDefault(x => x.TimeString == _selectedDate.ToString("tt").ToUpper());
                         LoadHourMinuteTimeZone();
@@ -499,7 +499,6 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        _ = tuple;
                         if (HourList != null)
                             HourSelected = HourList.FirstOrDefault(x => x.TimeString == tuple.Item3[0].ToString("d2"));
                         if (MinuteList != null)
@@ -529,7 +528,6 @@ namespace Mint.ViewModel
                 {
                     try
                     {
-                        _ = tuple;
                         if (HourList != null)
                             HourSelected = HourList.FirstOrDefault(x => x.TimeString == tuple.Item3[0].ToString("d2"));
                         if (MinuteList != null)
@@ -613,8 +611,8 @@ namespace Mint.ViewModel
                     var pickedYear = dummyYearList.FirstOrDefault(x => x.TimeString == selectedDateValue.Year.ToString());
                     pickedYear.SelectedTime = true;
                 }
-                SelectedYearItemsIndex = new List<int>() { Convert.ToInt32
-                        (dummyYearList.Count+1 - dummyYearList.FindIndex(x => x.TimeString == selectedDateValue.Year.ToString())) };
+                SelectedYearItemsIndex = new List<int>() {
+                        dummyYearList.Count+1 - dummyYearList.FindIndex(x => x.TimeString == selectedDateValue.Year.ToString()) };
 
 
                 LoadHourMinuteTimeZone();
@@ -961,7 +959,6 @@ namespace Mint.ViewModel
             {
                 return new Command(() =>
                 {
-                    _ = CurrentDate;
                     if (!IsBusy)
                     {
                         bool DisableButton = false;
@@ -989,7 +986,6 @@ namespace Mint.ViewModel
             {
                 return new Command(() =>
                 {
-                    _ = CurrentDate;
                     // Like moving forward, taps are ignored while a month is still being drawn.
                     if (IsBusy)
                         return;
@@ -1047,7 +1043,6 @@ namespace Mint.ViewModel
             {
                 return new Command(() =>
                 {
-                    _ = CurrentDate;
                     // Toggles between the day grid and the year list.
                     IsCalendarDetailsVisible = !IsCalendarDetailsVisible;
                 });

@@ -531,12 +531,12 @@ namespace Mint.ViewModel
                 var appointmentSaveRes = new AppointmentSaveRequest()
                 {
                     Address1 = SelectedAppointment.Address1,
-                    Amount = (decimal)SelectedAppointment.TotalAmount,
+                    Amount = SelectedAppointment.TotalAmount,
                     City = SelectedAppointment.City,
                     State = SelectedAppointment.State,
                     Id = SelectedAppointment.Id,
 
-                    TotalAmount = (decimal)SelectedAppointment.TotalAmount,
+                    TotalAmount = SelectedAppointment.TotalAmount,
                     CarInfoId = SelectedAppointment.CarInfoId,
                     FirstName = FirstName,
                     LastName = LastName,
@@ -549,7 +549,7 @@ namespace Mint.ViewModel
                     Address2 = SelectedAppointment.Address2,
                     Address3 = SelectedAppointment.Address3,
                     ServiceLocationTimeSlotId = SelectedAppointment.ServiceLocationTimeSlotId,
-                    DiscountAmount = (decimal)SelectedAppointment.DiscountAmount,
+                    DiscountAmount = SelectedAppointment.DiscountAmount,
                     CountryCode = "US",
                     CountryName = "US",
                     CountryShortCode = "+1",
