@@ -361,15 +361,15 @@ namespace Mint.ViewModel
         /// date, then starts filling the grid. The commands are created last, so they are null if
         /// an earlier step throws; the exception is then shown.
         /// </summary>
-        public CalendarPageViewModel(DateTime _selectedDate, bool ispreviousSelectRestrict = false, AppointmentViewModel _appointmentViewModel = null)
+        public CalendarPageViewModel(DateTime selectedDate, bool ispreviousSelectRestrict = false, AppointmentViewModel appointmentViewModel = null)
         {
             try
             {
                 // The appointment screen model must be non-null. The SelectedDate setter and the
                 // day command both write to it.
-                appointmentViewModel = _appointmentViewModel;
+                this.appointmentViewModel = appointmentViewModel;
                 IspreviousSelectRestrict = ispreviousSelectRestrict;
-                selectedDateValue = _selectedDate;
+                selectedDateValue = selectedDate;
                 // The grid is eight cells across the main page width.
                 GridSize = (Application.Current.MainPage.Width) / 8;
                 IsFullDayorAmPM = !App.IsTwelveTimeFormat;
@@ -379,23 +379,23 @@ namespace Mint.ViewModel
                 LoadList();
                 // In 12-hour mode, hours after noon drop by 12, so 15 becomes 3. Hours 0 to 12
                 // stay as they are.
-                int hourValue = IsFullDayorAmPM ? _selectedDate.Hour : (_selectedDate.Hour > 12 ? _selectedDate.Hour - 12 : _selectedDate.Hour);
+                int hourValue = IsFullDayorAmPM ? selectedDate.Hour : (selectedDate.Hour > 12 ? selectedDate.Hour - 12 : selectedDate.Hour);
                 HourSelected = HourList.FirstOrDefault(x => x.TimeString == hourValue.ToString("d2"));
                 // The wheel index equals the hour value, because HourList starts at "00" and
                 // counts up by one.
                 SelectedHourItemsIndex = new List<int>() { Convert.ToInt32(HourSelected.TimeString) };
-                MinuteSelecte = MinuteList.FirstOrDefault(x => x.TimeString == _selectedDate.Minute.ToString("d2"));
+                MinuteSelecte = MinuteList.FirstOrDefault(x => x.TimeString == selectedDate.Minute.ToString("d2"));
 
                 // This block runs only when the matched item has no text. If no item matched,
                 // FirstOrDefault returns null, and the dereference throws into the catch below.
                 if (string.IsNullOrEmpty(HourSelected.TimeString))
                 {
-                    HourSelected.TimeString = _selectedDate.Hour.ToString();
+                    HourSelected.TimeString = selectedDate.Hour.ToString();
                     HourSelected.SelectedTime = true;
                 }
                 if (string.IsNullOrEmpty(MinuteSelecte.TimeString))
                 {
-                    MinuteSelecte.TimeString = _selectedDate.Minute.ToString();
+                    MinuteSelecte.TimeString = selectedDate.Minute.ToString();
                     MinuteSelecte.SelectedTime = true;
                 }
                 // Minute indexes equal minute values for the same reason as hours: "00" to "59" in
@@ -404,7 +404,7 @@ namespace Mint.ViewModel
                 if (dummyYearList != null)
                 {
                     dummyYearList.ForEach(x => x.SelectedTime = false);
-                    var pickedYear = dummyYearList.FirstOrDefault(x => x.TimeString == _selectedDate.Year.ToString());
+                    var pickedYear = dummyYearList.FirstOrDefault(x => x.TimeString == selectedDate.Year.ToString());
                     pickedYear.SelectedTime = true;
                 }
                 if (!App.IsTwelveTimeFormat)
@@ -414,15 +414,15 @@ namespace Mint.ViewModel
                 // The wheel order is hour, minute, AM/PM. The third index is 0 for AM and 1 for
                 // PM, matching the order of AmPmList.
                 AllSelectedItemsIndex = new List<int>() { Convert.ToInt32(HourSelected.TimeString), Convert.ToInt32(MinuteSelecte.TimeString),
-                _selectedDate.ToString("tt").ToUpper() == "AM"? 0: 1 };
+                selectedDate.ToString("tt").ToUpper() == "AM"? 0: 1 };
 
                 // Converts the ascending index into the descending YearList index. With 131 years,
                 // the first entry at dummy index 0 maps to wheel index 130.
                 SelectedYearItemsIndex = new List<int>() {
-                        dummyYearList.Count-1 - dummyYearList.FindIndex(x => x.TimeString == _selectedDate.Year.ToString()) };
+                        dummyYearList.Count-1 - dummyYearList.FindIndex(x => x.TimeString == selectedDate.Year.ToString()) };
                 // The task is not awaited, so the grid fills after the constructor returns. Errors
                 // inside it are shown by BindDatesAsync itself.
-                _ = BindDatesAsync(_selectedDate.Year, _selectedDate.Month, _selectedDate.ToString("MMM"), _selectedDate);
+                _ = BindDatesAsync(selectedDate.Year, selectedDate.Month, selectedDate.ToString("MMM"), selectedDate);
                 LoadHourMinuteTimeZone();
 
                 // The wheels get their own collections copied from the lists. The TimerClass items
@@ -489,8 +489,8 @@ namespace Mint.ViewModel
                         // The AM/PM selection is set only in 12-hour mode, after the hour and
                         // minute, so the label built next includes all three parts.
                         selectedAMPMItemsIndex =
-                         new List<int>() { _selectedDate.ToString("tt").ToUpper() == "AM" ? 0 : 1 };
-                        AMPMSelecte = AmPmList.FirstOrDefault(x => x.TimeString == _selectedDate.ToString("tt").ToUpper());
+                         new List<int>() { selectedDate.ToString("tt").ToUpper() == "AM" ? 0 : 1 };
+                        AMPMSelecte = AmPmList.FirstOrDefault(x => x.TimeString == selectedDate.ToString("tt").ToUpper());
                         LoadHourMinuteTimeZone();
                     }
                 }
