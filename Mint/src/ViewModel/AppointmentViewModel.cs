@@ -2018,13 +2018,11 @@ namespace Mint.ViewModel
                             bool approvedLoaded = false;
                             if (centresNear != null && centresNear.Count > 0)
                             {
-                                var approvedCentre = centresNear.FirstOrDefault(x => x.IsApproved);
-                                if (approvedCentre != null)
+                                // The nearest of the centres that cover the customer is taken,
+                                // even when a nearer one does not cover them.
+                                var nearestApprovedCentre = centresNear.Where(x => x.IsApproved).OrderBy(x => x.Distance).FirstOrDefault();
+                                if (nearestApprovedCentre != null)
                                 {
-                                    // The nearest of the centres that cover the customer is taken,
-                                    // even when a nearer one does not cover them.
-                                    var nearestApprovedCentre = centresNear.Where(x => x.IsApproved).OrderBy(x => x.Distance).First();
-
                                     serviceCentre = selectedServiceCentre = nearestApprovedCentre;
                                     this.LoadAppointmentslot();
                                     approvedLoaded = true;

@@ -515,11 +515,11 @@ namespace Mint.ViewModel
 
                     }
                 });
-                // Jumps the grid to today's month and selects today. Highlights are cleared across
-                // the whole shared cache first, because any month's day could be marked.
+                // Jumps the grid to today's month and selects today. BindDatesAsync clears the
+                // highlight across the whole shared cache first, because any month's day could be
+                // marked.
                 TodayCommand = new Command(() =>
                 {
-                    _staticCalendarList.Where(f => f.CurrentDate).ToList().ForEach(f => f.CurrentDate = false);
                     DateTime SelectFirstDate = DateTime.Today;
                     _ = BindDatesAsync(SelectFirstDate.Year, SelectFirstDate.Month, SelectFirstDate.Date.ToString("MMM"), SelectFirstDate.Date);
 
